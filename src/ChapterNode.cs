@@ -1,0 +1,29 @@
+using UnityEngine;
+using System.Collections;
+
+public class ChapterNode : ZoomNode
+{
+	private Chapter chapter;
+	
+	//constructor
+	public ChapterNode(Chapter chapter, bool canPress):base(chapter.container.label, canPress)
+	{
+		this.chapter = chapter;
+	}
+	
+	//what happens when this node gets pressed
+	public override void Execute()
+	{
+		LevelManager.SelectChapter(chapter);
+		GUIStateManager.Stack(GUIStateManager.sceneState.ChapterMap);
+	}
+	
+	//draw this node
+	public override void Draw(bool allowInput)
+	{
+		//draw node
+		string buttonStyle = (LevelManager.LevelLocking() && chapter.isLocked ? "ChapterButtonInactive" : "ChapterButton");
+		// Locked chapters are never pressable, yet editor dragging is still allowed.
+		DrawMovableButton(chapter.container.label, buttonStyle, allowInput && !chapter.isLocked, allowInput, chapter.container);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Reuses all Grenadier behaviour as is.
+/// </summary>
+public class Healer : Grenadier {
+	public Healer() {
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+/// <summary>
+/// Empty component with no behaviour.
+/// </summary>
+public class ShortestPath : MonoBehaviour {}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Grenadier behaviour with no changes.
+/// </summary>
+public class Tank : Grenadier
+{
+}
