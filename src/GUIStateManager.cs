@@ -133,10 +133,10 @@ public class GUIStateManager : MonoBehaviour
 
         inGame = false;
         instance = this;
-        Screen.autorotateToPortrait = false;
-        Screen.autorotateToPortraitUpsideDown = false;
-        Screen.autorotateToLandscapeLeft = true;
-        Screen.autorotateToLandscapeRight = true;
+        UnityEngine.Screen.autorotateToPortrait = false;
+        UnityEngine.Screen.autorotateToPortraitUpsideDown = false;
+        UnityEngine.Screen.autorotateToLandscapeLeft = true;
+        UnityEngine.Screen.autorotateToLandscapeRight = true;
     }
 
     void Start()

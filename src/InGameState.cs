@@ -150,7 +150,7 @@ public class InGameState : MonoBehaviour
                 marineComponent.SetWeapon(defaultWeapon, false);
             }
         } else {
-            marineComponent.SetWeapon(null, false);
+            marineComponent.SetWeapon((Weapon)null, false);
         }
 
         InGameGUI.RegisterMarine(marineComponent);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum MapToolState {Tile, Object}
 
 /// <summary>
 /// Editor-side grid of tiles stored row-major, index = y*width + x; width and height must match
@@ -285,7 +284,7 @@ public class TileMapEditorData : MonoBehaviour {
 		if (showWalls) {
 			// Floor fields show semi-transparent white, every other type opaque black.
 			Color color = new Color(1f, 1f, 1f, 0.5f);
-			if (tile.type != EditorTileType.Floor) {
+			if (tile.type != TileType.Floor) {
 				color = new Color(0f, 0f, 0f, 1f);
 			}
 			colors[i] = colors[i+1] =

@@ -24,7 +24,7 @@ public enum MapToolState
 
 public enum SpeechCategory
 {
-	None = 0, 
+	NotSpeech = 0, 
 	Marine = 1, 
 	Computer = 2, 
 	/// <summary>

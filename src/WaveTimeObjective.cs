@@ -134,7 +134,7 @@ public class WaveTimeObjective : MapObjective
                 }
             }
         }
-        InGameGUI.SetTimer(spawnIn, pauseTime, result == SurviveObjective.ResultAtCountdown.Success ? Color.white : Color.red);
+        InGameGUI.SetTimer(spawnIn, pauseTime, result == SurviveObjective.ResultAtCountdown.Victory ? Color.white : Color.red);
     }
 
     string FormatToTime(float time, bool showHundreths)

@@ -1,0 +1,66 @@
+// Plays a player's part on the engine stand-in: frames, mouse, keys, and what a web page sends.
+using System;
+using System.Globalization;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+
+public sealed class Player
+{
+	public static Player Boot(string scene)
+	{
+		Engine.SetScreen(960, 640);
+		Scenes.Register();
+		Engine.Load(scene);
+		return new Player();
+	}
+
+	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
+
+	public void Down(float x, float y) { Engine.Mouse(x, y, true); Engine.Frame(); }
+	public void Move(float x, float y) { Down(x, y); }
+	public void Up(float x, float y) { Engine.Mouse(x, y, false); Engine.Frame(); }
+	public void Click(float x, float y) { Down(x, y); Up(x, y); }
+
+	public void Key(string key)
+	{
+		Engine.Key(key, true);
+		Engine.Frame();
+		Engine.Key(key, false);
+	}
+
+	/// <summary>Clicks the centre of the control drawn last frame whose text, or else style, is the given one.</summary>
+	public void Press(string text)
+	{
+		Drawn control = Engine.Drawn.FirstOrDefault(d => d.Text == text) ?? Engine.Drawn.FirstOrDefault(d => d.Style == text);
+		if (control == null) throw new ArgumentException("Nothing drawn is called '" + text + "'");
+		Vector2 c = control.Rect.center;
+		Click(c.x, c.y);
+	}
+
+	public void Send(string objectName, string method, string argument)
+	{
+		GameObject target = GameObject.Find(objectName);
+		if (target == null) throw new ArgumentException("No object named '" + objectName + "'");
+		Engine.SendMessage(target, method, argument);
+	}
+
+	public void Command(string line)
+	{
+		string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		Func<int, float> f = i => float.Parse(w[i], CultureInfo.InvariantCulture);
+		switch (w[0])
+		{
+			case "frames": Frames(int.Parse(w[1])); break;
+			case "click": Click(f(1), f(2)); break;
+			case "down": Down(f(1), f(2)); break;
+			case "move": Move(f(1), f(2)); break;
+			case "up": Up(f(1), f(2)); break;
+			case "key": Key(w[1]); break;
+			case "press": Press(line.Trim().Substring(6)); break;
+			case "show": foreach (Drawn d in Engine.Drawn) Console.WriteLine(d); break;
+			case "send": Send(w[1], w[2], string.Join(" ", w.Skip(3))); break;
+			default: throw new ArgumentException("Unknown command '" + w[0] + "'");
+		}
+	}
+}
