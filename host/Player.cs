@@ -29,10 +29,12 @@ public sealed class Player
 		Engine.Key(key, false);
 	}
 
-	/// <summary>Clicks the centre of the control drawn last frame whose text, or else style, is the given one.</summary>
+	/// <summary>Clicks the centre of the control drawn last frame whose text, or else style, is the given one (the topmost visible one).</summary>
 	public void Press(string text)
 	{
-		Drawn control = Engine.Drawn.FirstOrDefault(d => d.Text == text) ?? Engine.Drawn.FirstOrDefault(d => d.Style == text);
+		Drawn[] named = Engine.Drawn.Where(d => d.Text == text).ToArray();
+		if (named.Length == 0) named = Engine.Drawn.Where(d => d.Style == text).ToArray();
+		Drawn control = named.LastOrDefault(d => d.Alpha > 0) ?? named.LastOrDefault();
 		if (control == null) throw new ArgumentException("Nothing drawn is called '" + text + "'");
 		Vector2 c = control.Rect.center;
 		Click(c.x, c.y);

@@ -134,7 +134,7 @@ public static partial class Scenes
 
 		GameObject state = Object("Game State");
 		Add<GameState>(state);
-		Add<LevelManager>(state, l => l.campaignPrefabs = Campaigns());
+		Add<LevelManager>(state, l => { l.campaignPrefabs = Campaigns(); l.showAppStoreText = true; });
 		Add<UserManager>(Object("UserManager", state.transform));
 		GameObject bonuses = Object("Bonuses", state.transform);
 		Add<ProgressManager>(state, p => {
@@ -173,7 +173,11 @@ public static partial class Scenes
 		Add<Menu>(Object("Menu", screens.transform), s => { s.skin = skin; s.buildVersion = "Version 1.0"; s.nonAppStoreNodeRect = new Rect(110, 130, 130, 40); s.nodeRect = new Rect(60, 130, 120, 40); s.appStoreRect = new Rect(380, 10, 80, 30);
 			s.loadScreen = Engine.Texture("LoadScreen"); s.introScreen = Engine.Texture("IntroScreen"); s.starProgressRect = Container<RectContainer>(s.transform, "STARS", ""); });
 		Add<MedalRoom>(Object("MedalRoom", screens.transform), s => s.skin = skin);
-		Add<CampaignMap>(Object("CampaignMap", screens.transform), s => { s.skin = s.popupSkin = skin; s.appStoreText = "Buy this campaign in the store."; });
+		Add<CampaignMap>(Object("CampaignMap", screens.transform), s => { s.skin = s.popupSkin = skin; s.imageBackground = Engine.Texture("SlideshowBackground");
+			s.appStoreText = "Buy this campaign in the store."; s.flavorImageName = "Flavor_Expansion";
+			s.appStoreRect = new Rect(0, 60, 300, 200); s.slideshowPicBackgroundRect = new Rect(0, 0, 140, 140);
+			s.slideshowPicRect = new Rect(10, 10, 120, 120); s.slideshowTextRect = new Rect(150, 10, 140, 180); s.appStoreButtonRect = new Rect(150, 150, 100, 30);
+		});
 		Add<ChapterMap>(Object("ChapterMap", screens.transform), s => s.skin = skin);
 		Add<SurvivalMap>(Object("SurvivalMap", screens.transform), s => { s.skin = s.popupSkin = skin; s.appStoreText = "Unlock in the store."; });
 		Add<Briefing>(Object("Briefing", screens.transform), s => s.skin = skin);

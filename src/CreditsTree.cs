@@ -53,12 +53,9 @@ public class CreditsTree : NodeTree
             
             if(MultiPlatformInput.GetInput(out t))
             {
-                // Drag is applied only on Repaint so the several events of one frame move the list
-                // once.
-                if(Event.current.type == EventType.Repaint)
-                {
-                    scrollPos -= t.deltaPosition.y;
-                }
+                // Only the frame's first call carries the movement (repeat calls report no delta),
+                // so the several events of one frame move the list once.
+                scrollPos -= t.deltaPosition.y;
             }
             else
                 scrollPos -= Time.deltaTime * cs.scrollSpeed;

@@ -67,6 +67,7 @@ public class MenuTree : NodeTree
 		// to the credits button.
 		GUI.color = Color.Lerp(new Color(1.0f, 1.0f, 1.0f, 0.0f), Color.white, fadeIn);
 		DrawCreditsButton(allowInput, false);
+		DrawStarButton(allowInput, false);
 		GUI.color = col;
 	   
 	    base.DrawThisUnscaled (fadeIn, allowInput);

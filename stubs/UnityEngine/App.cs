@@ -13,7 +13,7 @@ namespace UnityEngine
 		public const float step = 1f / 15f;
 		static float scaledTime, realTime, scale = 1;
 		static int frames;
-		internal static void Reset() { scaledTime = realTime = 0; scale = 1; frames = 0; }
+		internal static void Reset() { scale = 1; }
 		internal static void Advance() { frames++; realTime += step; scaledTime += step * scale; }
 		public static float time { get { return scaledTime; } }
 		public static float deltaTime { get { return step * scale; } }
