@@ -26,6 +26,11 @@ public static partial class Scenes
 	public static void Register()
 	{
 		Engine.AddScene("Main", BuildMain);
+		foreach (string mission in Maps.Keys)
+		{
+			string scene = mission;
+			Engine.AddScene(scene, () => BuildMission(scene));
+		}
 	}
 
 	public static GameObject Object(string name, Transform parent = null)

@@ -71,9 +71,10 @@ public class AoeWeapon : Weapon
 			myEffect.emit = true; 
 		}
 
-		List<Actor> victims = Actor.GetAllActorsWithinCone(myTransform.position, left, right, 0.1f, attackRange);
+		// Copied first: the list is shared, and a hit creep shouting to its peers runs another range query.
+		Actor[] victims = Actor.GetAllActorsWithinCone(myTransform.position, left, right, 0.1f, attackRange).ToArray();
 		
-		for(int i = 0; i < victims.Count; i++)
+		for(int i = 0; i < victims.Length; i++)
 		{	
 			victims[i].ApplyDamage(damageApplied, damageType, aggressor); 
 		}

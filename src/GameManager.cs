@@ -16,9 +16,10 @@ public class GameManager : MonoBehaviour
 	public delegate void ReadyDelegate();
 
 	/// <summary>
-	/// Listeners are dropped on each level load so handlers from a previous scene are not invoked.
+	/// Listeners are dropped when this scene's manager goes, so handlers from a previous scene are
+	/// not invoked; the next scene's listeners subscribe in their Awake, after this.
 	/// </summary>
-	void OnLevelWasLoaded()
+	void OnDestroy()
 	{
 		Ready = null;	
 	}

@@ -117,6 +117,7 @@ public class MultiPlatformInput : MonoBehaviour
 			}
 
 			pTouch.fingerCount = Input.touchCount;
+			pTouch.mapPosition = Screen.ScreenToMap(pTouch.position);
 			
 			return true;
 		}
@@ -126,6 +127,9 @@ public class MultiPlatformInput : MonoBehaviour
 			{
 				pTouch = AddTwoFingerInfo(new PTouch());
 				pTouch.position = Input.mousePosition;
+				pTouch.mapPosition = Screen.ScreenToMap(pTouch.position);
+				// The wheel and W/S keys act as a pinch of the held pointer, as two fingers would.
+				if(zoomClicks != 0) { pTouch.fingerCount = 2; pTouch.pinch = 1 - zoomClicks; zoomClicks = 0; }
                 // A repeat call within one frame, or within 0.05 s without movement, reports
                 // Stationary so callers do not apply the same movement twice.
                 pTouch.phase = (Time.realtimeSinceStartup - lastRealtime < 0.05f && (pTouch.position - lastMousePos).sqrMagnitude < 0.01f) || lastFrame == Time.frameCount ? TouchPhase.Stationary : Input.GetMouseButtonDown(0) ? TouchPhase.Began : Input.GetMouseButtonUp(0) ? TouchPhase.Ended : TouchPhase.Moved;

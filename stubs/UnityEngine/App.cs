@@ -172,7 +172,14 @@ namespace UnityEngine
 	{
 		public static void Log(object message) { Console.Out.WriteLine(message); }
 		public static void LogError(object message) { Console.Error.WriteLine(message); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { Log("DrawLine " + start + " -> " + end); }
+		static string lastLine;
+		/// <summary>Logs the line (there is no scene view); the same line drawn again is not logged again.</summary>
+		public static void DrawLine(Vector3 start, Vector3 end, Color color)
+		{
+			string line = "DrawLine " + start + " -> " + end;
+			if (line != lastLine) Log(line);
+			lastLine = line;
+		}
 	}
 
 	/// <summary>Reads a local path or file:// URL; done the frame after it was made.</summary>

@@ -276,7 +276,7 @@ namespace StandIn
 			if (type == typeof(GameObject))
 				found = objects.Where(go => !sceneOnly || InScene(go)).Cast<Object>();
 			else if (typeof(Component).IsAssignableFrom(type))
-				found = components.Where(c => type.IsInstanceOfType(c) && !c.destroyed && (!sceneOnly || (c.awoken && InScene(c.gameObject)))).Cast<Object>();
+				found = components.Where(c => type.IsInstanceOfType(c) && !c.destroyed && (!sceneOnly || InScene(c.gameObject))).Cast<Object>();
 			else
 				found = registry.Select(p => p.Key).Where(o => type.IsInstanceOfType(o) && !o.destroyed).OrderBy(o => o.GetInstanceID());
 			Object[] list = found.ToArray();

@@ -43,3 +43,44 @@ public static class Play
 		Assert.Empty(Engine.Errors);
 	}
 }
+
+/// <summary>Missions as a player reaches them: menus, ENGAGE, then the map.</summary>
+public static class Sortie
+{
+	public static Player Engage(string chapter = "OUTPOST", string mission = "FIRST CONTACT", bool newSave = true)
+	{
+		Player player = Play.Boot(newSave: newSave);
+		player.Press("STORY"); player.Frames(5);
+		player.Press(chapter); player.Frames(5);
+		player.Press(mission); player.Frames(5);
+		player.Press("ENGAGE");
+		player.Frames(4);
+		return player;
+	}
+
+	/// <summary>Where a map position is on the screen, in GUI coordinates.</summary>
+	public static Vector2 OnScreen(Vector3 world)
+	{
+		Vector3 s = Camera.main.WorldToScreenPoint(world);
+		return new Vector2(s.x, UnityEngine.Screen.height - s.y);
+	}
+
+	public static Vector2 OnScreen(int tileX, int tileY) { return OnScreen(new Vector3(tileX + 0.5f, 0, tileY + 0.5f)); }
+
+	public static Marine Marine(string prefabName)
+	{
+		return Actor.GetMarines().First(m => m.name.StartsWith(prefabName));
+	}
+
+	/// <summary>Drags from one screen point to another over a few frames, as a finger would.</summary>
+	public static void Drag(Player player, Vector2 from, Vector2 to, int steps = 4)
+	{
+		player.Down(from.x, from.y);
+		for (int i = 1; i <= steps; i++)
+		{
+			Vector2 p = Vector2.Lerp(from, to, i / (float)steps);
+			player.Move(p.x, p.y);
+		}
+		player.Up(to.x, to.y);
+	}
+}
