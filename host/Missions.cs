@@ -53,6 +53,9 @@ public static partial class Scenes
 			a.speed = 2;
 			a.weaponPrefab = weapon;
 			a.deathSound = Sound(name + "Death");
+			GameObject corpse = Engine.Prefab(name + "Corpse");
+			Add<MeshRenderer>(corpse, r => r.sharedMaterial = new Material(Shader.Find(name + "Corpse")));
+			a.corpsePrefab = Add<Corpse>(corpse);
 			if (setup != null) setup(a);
 		});
 	}

@@ -32,7 +32,7 @@ public sealed class Player
 	/// <summary>Clicks the centre of the control drawn last frame whose text, or else style, is the given one (the topmost visible one).</summary>
 	public void Press(string text)
 	{
-		Drawn[] named = Engine.Drawn.Where(d => d.Text == text).ToArray();
+		Drawn[] named = Engine.Drawn.Where(d => d.Text.Replace("\n", " ") == text).ToArray();
 		if (named.Length == 0) named = Engine.Drawn.Where(d => d.Style == text).ToArray();
 		Drawn control = named.LastOrDefault(d => d.Alpha > 0) ?? named.LastOrDefault();
 		if (control == null) throw new ArgumentException("Nothing drawn is called '" + text + "'");

@@ -56,6 +56,7 @@ public static partial class Scenes
 		skin.customStyles = Array.ConvertAll(StyleNames, n => {
 			GUIStyle s = new GUIStyle { name = n, fontSize = 12, font = fonts[0] };
 			if (Array.IndexOf(ImageStyles, n) >= 0) { s.fixedWidth = 22; s.fixedHeight = 22; }
+			if (n == "PopupButton") { s.fixedWidth = 80; s.fixedHeight = 40; }
 			s.normal.background = Engine.Texture(n);
 			return s;
 		});

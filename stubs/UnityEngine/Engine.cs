@@ -182,17 +182,22 @@ namespace StandIn
 				GUI.EndEvent();
 			}
 			Input.EndFrame();
-			while (pendingDestroy.Count > 0)
-			{
-				Object[] dying = pendingDestroy.ToArray();
-				pendingDestroy.Clear();
-				foreach (Object o in dying) DestroyNow(o);
-			}
+			FlushDestroys();
 			if (pendingLevel != null)
 			{
 				string level = pendingLevel;
 				pendingLevel = null;
 				Load(level);
+			}
+		}
+
+		static void FlushDestroys()
+		{
+			while (pendingDestroy.Count > 0)
+			{
+				Object[] dying = pendingDestroy.ToArray();
+				pendingDestroy.Clear();
+				foreach (Object o in dying) DestroyNow(o);
 			}
 		}
 
@@ -215,6 +220,8 @@ namespace StandIn
 			if (!first)
 				foreach (Component c in components.ToArray())
 					if (c.awoken && !c.destroyed) Send(c, "OnLevelWasLoaded", 0);
+			// What the new scene's Awake destroyed is gone before its first frame.
+			FlushDestroys();
 		}
 
 		/// <summary>Creates objects as a scene file would: all are woken after the builder has set them up.</summary>

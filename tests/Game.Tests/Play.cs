@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -22,10 +23,21 @@ public static class Play
 	{
 		if (newSave) NewSaveFile();
 		Engine.Reset(1);
-		GUIStateManager.Reset();
+		FreshStatics();
 		Player player = Player.Boot(scene);
 		player.Frames(frames);
 		return player;
+	}
+
+	/// <summary>The static state that outlives the engine's objects, as a new process has it.</summary>
+	static void FreshStatics()
+	{
+		foreach (Type t in new[] { typeof(GUIStateManager), typeof(MultiPlatformInput) })
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+		}
 	}
 
 	public static Drawn Control(string text)
@@ -40,7 +52,7 @@ public static class Play
 
 	public static void NoErrors()
 	{
-		Assert.Empty(Engine.Errors);
+		Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors));
 	}
 }
 
