@@ -3,22 +3,70 @@
 // points, creep spawns and objectives, and the prefabs they use. Art is blank placeholders.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using StandIn;
 using UnityEngine;
 
 public static partial class Scenes
 {
-	/// <summary>'#' wall, '.' floor, letters objects: H T N X marines (Healer, Tank, Sniper, Mech), S spawn, R rally, C camera.</summary>
+	/// <summary>
+	/// '#' wall, '.' floor; H T N X marine start points (Healer, Tank, Sniper, Mech); S spawn point, n a spawn
+	/// point "north" that starts off, W the trigger that switches it on; R and r a chain of rally points;
+	/// C and c map cameras (c first); K kill all, Q kill all named Shooter, V survive, F survive or fail,
+	/// A take and hold, O timed, Z visit, Y healthy marines; D and E doors "a-1" and "b-boss", k a key
+	/// for "a-*, *-boss", j a key that fits no door; P an info popup; U a sniper rifle, B a bomb, h a
+	/// health pack to pick up.
+	/// </summary>
 	public static readonly Dictionary<string, string[]> Maps = new Dictionary<string, string[]> {
 		{ "Mission1", new[] {
 			"############",
-			"#C.........#",
+			"#C........K#",
+			"#H.....#...#",
+			"#T.....#..S#",
+			"#N.....#...#",
+			"#X.....#...#",
+			"############" } },
+		{ "Mission2", new[] {
+			"##############",
+			"#C....#.....V#",
+			"#H....#...A..#",
+			"#T..P.D...O..#",
+			"#N..k.E...Z..#",
+			"#X...j#......#",
+			"##############" } },
+		{ "Mission3", new[] {
+			"###############",
+			"#C............#",
+			"#H..U.....W...#",
+			"#T..B...#.....#",
+			"#N..h...#.r..n#",
+			"#X......#.R..S#",
+			"#Q...........Z#",
+			"###############" } },
+		{ "Mission4", new[] {
+			"############",
+			"#c.........#",
 			"#H.....#...#",
 			"#T.....#..S#",
 			"#N.....#...#",
 			"#X.....#..R#",
+			"#C..Y..F..K#",
 			"############" } },
+		{ "Mission5", new[] {
+			"############",
+			"#C.........#",
+			"#H.....#..S#",
+			"#T.....#...#",
+			"#N.........#",
+			"#X.....#.KR#",
+			"############" } },
+		{ "Expansion1", new[] {
+			"##########",
+			"#C.......#",
+			"#H....#.S#",
+			"#T......K#",
+			"##########" } },
 	};
 
 	/// <summary>Blank placeholder art for every material and texture field the inspector would fill.</summary>
@@ -43,26 +91,48 @@ public static partial class Scenes
 		return Add<T>(prefab, w => { w.damage = damage; w.attackRange = range; w.coolDown = coolDown; w.sound = Sound(name + "Shot"); });
 	}
 
-	static T Unit<T>(string name, float health, Weapon weapon, Action<T> setup = null) where T : Actor
+	static GameObject Renderable(string name)
 	{
 		GameObject prefab = Engine.Prefab(name);
+		Add<MeshFilter>(prefab);
 		Add<MeshRenderer>(prefab, r => r.sharedMaterial = new Material(Shader.Find(name)));
+		return prefab;
+	}
+
+	static T Unit<T>(string name, float health, Weapon weapon, Action<T> setup = null) where T : Actor
+	{
+		GameObject prefab = Renderable(name);
 		return Add<T>(prefab, a => {
 			Art(a);
 			a.health = health;
 			a.speed = 2;
 			a.weaponPrefab = weapon;
 			a.deathSound = Sound(name + "Death");
-			GameObject corpse = Engine.Prefab(name + "Corpse");
-			Add<MeshRenderer>(corpse, r => r.sharedMaterial = new Material(Shader.Find(name + "Corpse")));
-			a.corpsePrefab = Add<Corpse>(corpse);
+			a.corpsePrefab = Add<Corpse>(Renderable(name + "Corpse"));
 			if (setup != null) setup(a);
 		});
 	}
 
-	static Marine MarinePrefab<T>(string name, Weapon weapon) where T : Marine
+	/// <summary>What a marine carries: a deployable prefab and its uses (negative: unlimited).</summary>
+	static ConsumeableContainer Item<T>(string name, int uses, Action<T> setup = null) where T : DeployableObject
 	{
-		Marine m = Unit<T>(name, 100, weapon, x => x.availableContainers = new ConsumeableContainer[0]);
+		GameObject prefab = Renderable(name);
+		Add<ParticleEmitter>(prefab);
+		T item = Art(Add<T>(prefab, d => { d.itemName = name; if (setup != null) setup(d); }));
+		return new ConsumeableContainer { prefab = prefab, uses = uses };
+	}
+
+	static Marine MarinePrefab<T>(string name, Weapon weapon, ConsumeableContainer item) where T : Marine
+	{
+		Marine m = Unit<T>(name, 100, weapon, x => {
+			x.availableContainers = new ConsumeableContainer[0];
+			x.specialCooldown = 2;
+			x.soundSelected = Sound(name + "Selected", 1, SpeechCategory.Marine, 1);
+			x.soundMoveAcknowledge = Sound(name + "Moving", 1, SpeechCategory.Marine, 1);
+			x.soundPain = Sound(name + "Pain", 1, SpeechCategory.Marine, 2);
+		});
+		FieldInfo box = typeof(T).GetField("ammoBox");
+		if (box != null) box.SetValue(m, item);
 		Add<DraggableMarine>(m.gameObject);
 		return m;
 	}
@@ -77,27 +147,67 @@ public static partial class Scenes
 		fonts = new[] { new Font { name = "Menu_12" }, new Font { name = "Menu_24" } };
 		GUISkin skin = Skin("InGameSkin");
 		Weapon rifle = Weapon<ProjectileWeapon>("Rifle", 5, 4, 0.5f);
+		Weapon sniperRifle = Weapon<ProjectileWeapon>("SniperRifle", 12, 7, 1.5f);
 		Weapon claws = Weapon<MeleeWeapon>("Claws", 4, 1, 0.5f);
 		Weapon spitter = Weapon<ProjectileWeapon>("Spitter", 2, 3, 1);
+		GameObject turret = Renderable("Turret");
+		Add<ArmedSprite>(Object("base", turret.transform));
+		Art(Add<DeployableMarine>(turret));
+		Add<StaticMarine>(turret, t => { Art(t); t.health = 60; t.speed = 0; t.weaponPrefab = rifle; t.availableContainers = new ConsumeableContainer[0]; });
 		var marines = new Dictionary<char, Marine> {
-			{ 'H', MarinePrefab<Healer>("Healer", rifle) },
-			{ 'T', MarinePrefab<Tank>("Tank", Weapon<AoeWeapon>("Flamer", 6, 2.5f, 0)) },
-			{ 'N', MarinePrefab<Sniper>("Sniper", Weapon<ProjectileWeapon>("SniperRifle", 12, 7, 1.5f)) },
-			{ 'X', MarinePrefab<Mech>("Mech", Weapon<BeamWeapon>("BeamRifle", 3, 5, 0)) },
+			{ 'H', MarinePrefab<Healer>("Healer", rifle, Item<HealthPack>("HealthPack", 2)) },
+			{ 'T', MarinePrefab<Tank>("Tank", Weapon<AoeWeapon>("Flamer", 6, 2.5f, 0), Item<DeployableGrenade>("Grenade", 3, g => {
+				g.needsLineOfSight = true;
+				Add<Grenade>(g.gameObject, n => { n.speed = 8; n.throwRange = 6; n.damageRange = 1.5f; n.damageAtCenter = 100; n.damageAtEdge = 50; });
+			})) },
+			{ 'N', MarinePrefab<Sniper>("Sniper", sniperRifle, Item<DeployableCloak>("Cloak", -1, c => c.alwaysLegal = true)) },
+			{ 'X', MarinePrefab<Mech>("Mech", Weapon<BeamWeapon>("BeamRifle", 3, 5, 0), new ConsumeableContainer { prefab = turret, uses = -1 }) },
 		};
-		Critter soldier = Unit<SoldierCreep>("Soldier", 60, claws);
-		Critter shooter = Unit<ShooterCreep>("Shooter", 40, spitter);
+		Critter soldier = Unit<SoldierCreep>("Soldier", 60, claws, c => c.survivalScore = 100);
+		Critter shooter = Unit<ShooterCreep>("Shooter", 40, spitter, c => c.survivalScore = 150);
+		Critter stalker = Unit<StealthCreep>("Stalker", 40, claws, c => c.survivalScore = 200);
+		SpawnPoint.SpawnWave[] waves = {
+			new SpawnPoint.SpawnWave { creepPrefab = scene == "Mission5" ? stalker : soldier, numberOfCreeps = 3, pauseAfterWave = 8 },
+			new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 8 } };
+		MapObjective[] objectives = null;
 
 		TileMap map = BuildMap(rows, (c, x, y, parent) => {
 			if (marines.ContainsKey(c)) return Add<MarineStartPoint>(Object("Start" + c, parent), s => s.customPrefab = marines[c]);
-			if (c == 'S') return Add<SpawnPoint>(Object("SpawnPoint", parent), s => s.spawnWaves = new[] {
-				new SpawnPoint.SpawnWave { creepPrefab = soldier, numberOfCreeps = 3, pauseAfterWave = 8 },
-				new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 8 } });
-			if (c == 'R') return Add<RallyPoint>(Object("RallyPoint", parent), r => r.canHoldCreeps = 3);
-			if (c == 'C') return Add<MapCamera>(Object("MapCamera", parent));
+			switch (c)
+			{
+				case 'S': return Add<SpawnPoint>(Object("SpawnPoint", parent), s => s.spawnWaves = waves);
+				case 'n': return Add<SpawnPoint>(Object("SpawnPointNorth", parent), s => {
+					s.identifier = "north"; s.spawningOn = false;
+					s.spawnWaves = new[] { new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 5 } }; });
+				case 'W': return Add<SpawnPointTrigger>(Object("SpawnTrigger", parent), t => { t.radius = 1.5f; t.switchOnIdentifier = "north"; t.switchOffIdentifier = "Spawn*"; });
+				case 'R': return Add<RallyPoint>(Object("RallyPoint", parent), r => r.canHoldCreeps = 1);
+				case 'r': return Add<RallyPoint>(Object("RallyPoint2", parent), r => r.canHoldCreeps = 5);
+				case 'C': return Add<MapCamera>(Object("MapCamera", parent), m => { m.sequenceNumber = 2; if (scene == "Mission2") m.infoText = "Hold the line, $USER."; });
+				case 'c': return Add<MapCamera>(Object("MapCamera1", parent), m => m.sequenceNumber = 1);
+				case 'K': return Objective<KillAllObjective>("KillAll", parent, "Kill all creeps");
+				case 'Q': return Objective<KillAllObjective>("KillShooters", parent, "Kill the shooters", k => k.killCreepsNamed = "Shooter");
+				case 'V': return Objective<SurviveObjective>("Survive", parent, "Survive", o => {
+					o.surviveForSeconds = 30;
+					o.timedSounds = new[] { new SurviveObjective.TimedSound { secondsLeft = 10, sound = Sound("TenSecondsLeft", 1, SpeechCategory.Computer, 1) } }; });
+				case 'F': return Objective<SurviveObjective>("Deadline", parent, "Win before the time runs out", o => { o.surviveForSeconds = 60; o.result = SurviveObjective.ResultAtCountdown.Fail; });
+				case 'A': return Objective<TakeAndHoldObjective>("TakeAndHold", parent, "Hold this spot", o => { o.enterSound = Sound("Enter"); o.leaveSound = Sound("Leave"); });
+				case 'O': return Objective<TimedObjective>("Timed", parent, "Hold for 3 seconds", o => { o.holdForSeconds = 3; o.finishedSound = Sound("Finished"); o.tickSound = Sound("Tick"); });
+				case 'Z': return Objective<VisitObjective>("Visit", parent, "Visit this spot", o => o.visitSound = Sound("Visited"));
+				case 'Y': return Objective<healthyMarinesObjective>("Healthy", parent, "Keep everyone healthy");
+				case 'D': return Add<Door>(Object("DoorA", parent), d => { Art(d); d.doorIdentifier = "a-1"; d.soundOpen = Sound("DoorOpen"); });
+				case 'E': return Add<Door>(Object("DoorBoss", parent), d => { Art(d); d.doorIdentifier = "b-boss"; d.upDown = true; });
+				case 'k': return Add<Key>(Object("Key", parent), k => { k.doorIdentifier = "a-*, *-boss"; k.closeDoorIdentifier = ""; k.infoText = "Doors opened"; });
+				case 'j': return Add<Key>(Object("OddKey", parent), k => { k.doorIdentifier = "zzz-*"; k.closeDoorIdentifier = ""; });
+				case 'P': return Add<PopupTrigger>(Object("Popup", parent), t => { t.radius = 1.5f; t.infoTitle = "INTEL"; t.infoText = "Creeps ahead."; t.infoTexture = Engine.Texture("IntelImage"); });
+				case 'U': return Add<UnlockWeapon>(Object("RiflePickup", parent), u => u.weaponPrefab = sniperRifle);
+				case 'B': return Add<UnlockConsumeable>(Object("BombPickup", parent), u => { u.consumeable = Item<Bomb>("Bomb", 1); u.powerUpsound = Sound("PowerUp"); });
+				case 'h': return Add<UnlockConsumeable>(Object("HealthPickup", parent), u => { u.consumeable = Item<HealthPack>("HealthPackPickup", 1); u.powerUpsound = Sound("PowerUp"); });
+			}
 			return null;
 		});
-		Add<KillAllObjective>(Object("KillAll", map.transform), k => { Art(k); k.objectiveText = "Kill all creeps"; });
+		foreach (SpawnPoint s in UnityEngine.Object.FindObjectsOfType(typeof(SpawnPoint)))
+			s.rallyPoint = GameObject.Find("RallyPoint") != null ? GameObject.Find("RallyPoint").GetComponent<RallyPoint>() : null;
+		if (GameObject.Find("RallyPoint2") != null) GameObject.Find("RallyPoint").GetComponent<RallyPoint>().nextRallyPoint = GameObject.Find("RallyPoint2").GetComponent<RallyPoint>();
 
 		GameObject ingame = Engine.Prefab("InGameState");
 		Add<Scoring>(ingame);
@@ -125,6 +235,11 @@ public static partial class Scenes
 		Art(Add<VisibilityHighlight>(camera));
 		Add<GameManager>(camera, g => g.ingamePrefab = ingame.GetComponent<InGameState>());
 		return map;
+	}
+
+	static MapObjective Objective<T>(string name, Transform parent, string text, Action<T> setup = null) where T : MapObjective
+	{
+		return Add<T>(Object(name, parent), o => { Art(o); o.objectiveText = text; if (setup != null) setup(o); });
 	}
 
 	/// <summary>A map made with the editor's own steps; place() puts an object on a letter's tile.</summary>

@@ -140,7 +140,7 @@ public static partial class Scenes
 
 		GameObject state = Object("Game State");
 		Add<GameState>(state);
-		Add<LevelManager>(state, l => { l.campaignPrefabs = Campaigns(); l.showAppStoreText = true; });
+		Add<LevelManager>(state, l => { l.campaignPrefabs = Campaigns(); l.showAppStoreText = true; l.showPopups = true; });
 		Add<UserManager>(Object("UserManager", state.transform));
 		GameObject bonuses = Object("Bonuses", state.transform);
 		Add<ProgressManager>(state, p => {

@@ -210,3 +210,25 @@ public class MissionPlayTests
 		Assert.True(map.LOS(map.GetTile(1, 1), map.GetTile(1, 3)));
 	}
 }
+
+public class MissionSceneTests
+{
+	[Fact]
+	public void EveryMissionOfTheCampaignsLoadsAndPlaysWithoutErrors()
+	{
+		Player player = Play.Boot();
+		foreach (Campaign campaign in LevelManager.Campaigns.Where(c => !c.isSurvival))
+			foreach (Chapter chapter in campaign.chapters)
+				foreach (Mission mission in chapter.missions)
+				{
+					LevelManager.SelectCampaign(campaign);
+					LevelManager.SelectChapter(chapter);
+					LevelManager.SelectMission(mission);
+					LevelManager.LoadMission();
+					player.Frames(60);
+					Assert.Equal(mission.sceneName, Application.loadedLevelName);
+					Assert.NotEmpty(Actor.GetMarines());
+				}
+		Play.NoErrors();
+	}
+}
