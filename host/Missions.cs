@@ -14,7 +14,7 @@ public static partial class Scenes
 	/// '#' wall, '.' floor; H T N X marine start points (Healer, Tank, Sniper, Mech); S spawn point, n a spawn
 	/// point "north" that starts off, W the trigger that switches it on; R and r a chain of rally points;
 	/// C and c map cameras (c first); K kill all, Q kill all named Shooter, V survive, F survive or fail,
-	/// A take and hold, O timed, Z visit, Y healthy marines; D and E doors "a-1" and "b-boss", k a key
+	/// A take and hold, O timed, t the Tank at half health, Z visit, Y healthy marines; D and E doors "a-1" and "b-boss", k a key
 	/// for "a-*, *-boss", j a key that fits no door; P an info popup; U a sniper rifle, B a bomb, h a
 	/// health pack to pick up.
 	/// </summary>
@@ -33,7 +33,7 @@ public static partial class Scenes
 			"#H....#...A..#",
 			"#T..P.D...O..#",
 			"#N..k.E...Z..#",
-			"#X...j#......#",
+			"#X...j#.....A#",
 			"##############" } },
 		{ "Mission3", new[] {
 			"###############",
@@ -48,7 +48,7 @@ public static partial class Scenes
 			"############",
 			"#c.........#",
 			"#H.....#...#",
-			"#T.....#..S#",
+			"#t.....#..S#",
 			"#N.....#...#",
 			"#X.....#..R#",
 			"#C..Y..F..K#",
@@ -169,10 +169,10 @@ public static partial class Scenes
 		SpawnPoint.SpawnWave[] waves = {
 			new SpawnPoint.SpawnWave { creepPrefab = scene == "Mission5" ? stalker : soldier, numberOfCreeps = 3, pauseAfterWave = 8 },
 			new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 8 } };
-		MapObjective[] objectives = null;
 
 		TileMap map = BuildMap(rows, (c, x, y, parent) => {
 			if (marines.ContainsKey(c)) return Add<MarineStartPoint>(Object("Start" + c, parent), s => s.customPrefab = marines[c]);
+			if (c == 't') return Add<MarineStartPoint>(Object("StartHurtTank", parent), s => { s.customPrefab = marines['T']; s.initialHealth = 0.5f; });
 			switch (c)
 			{
 				case 'S': return Add<SpawnPoint>(Object("SpawnPoint", parent), s => s.spawnWaves = waves);

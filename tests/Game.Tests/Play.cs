@@ -95,4 +95,45 @@ public static class Sortie
 		}
 		player.Up(to.x, to.y);
 	}
+
+	/// <summary>Starts a mission the way ENGAGE does, without walking through the menus.</summary>
+	public static Player Load(string missionLabel, bool newSave = true)
+	{
+		Player player = Play.Boot(newSave: newSave);
+		Mission m = Play.Mission(missionLabel);
+		LevelManager.SelectCampaign(m.GetChapter().campaign);
+		LevelManager.SelectChapter(m.GetChapter());
+		LevelManager.SelectMission(m);
+		LevelManager.LoadMission();
+		player.Frames(4);
+		return player;
+	}
+
+	/// <summary>Holds the pointer on the map and presses S until the whole map is in view, then scrolls it to the middle.</summary>
+	public static void ZoomOut(Player player)
+	{
+		player.Down(700, 40);
+		for (int i = 0; i < 80; i++) player.Key("s");
+		player.Up(700, 40);
+		Vector2 centre = OnScreen(new Vector3(TileMap.instance.width / 2f, 0, TileMap.instance.height / 2f));
+		Drag(player, new Vector2(700, 40), new Vector2(700, 40) + new Vector2(480, 320) - centre, 8);
+		player.Frames(30);
+	}
+
+	/// <summary>A tap, as the player gives to dismiss a popup.</summary>
+	public static void Tap(Player player) { player.Click(480, 320); player.Frames(1); }
+
+	/// <summary>Orders a marine onto a tile and plays until it stands there, tapping popups away.</summary>
+	public static bool WalkTo(Player player, Marine marine, int x, int y, int frames = 300)
+	{
+		for (int i = 0; i < 10 && InGameState.instance.IsPaused; i++) Tap(player);
+		Drag(player, OnScreen(marine.GetVisualPosition()), OnScreen(x, y));
+		for (int i = 0; i < frames; i++)
+		{
+			if (marine.GetTile().x == x && marine.GetTile().y == y) return true;
+			if (InGameState.instance.IsPaused) Tap(player);
+			player.Frames(1);
+		}
+		return false;
+	}
 }
