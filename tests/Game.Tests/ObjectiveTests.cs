@@ -54,7 +54,7 @@ public class ObjectiveTests
 public class ObjectiveRuleTests
 {
 	/// <summary>A small mission scene of the host's kind, from the given text map, played as First Contact.</summary>
-	static Player Scene(params string[] rows)
+	public static Player Scene(params string[] rows)
 	{
 		Player player = Play.Boot();
 		Engine.AddScene("Rules", () => Scenes.BuildMission("Rules", rows));
