@@ -16,7 +16,8 @@ public static partial class Scenes
 	/// C and c map cameras (c first); K kill all, Q kill all named Shooter, V survive, F survive or fail,
 	/// A take and hold, O timed, t the Tank at half health, Z visit, Y healthy marines; D and E doors "a-1" and "b-boss", k a key
 	/// for "a-*, *-boss", j a key that fits no door; P an info popup; U a sniper rifle, B a bomb, h a
-	/// health pack to pick up.
+	/// health pack to pick up; G survival spawn points (the first one times the waves), w the wave timer,
+	/// p power-up spawn points.
 	/// </summary>
 	public static readonly Dictionary<string, string[]> Maps = new Dictionary<string, string[]> {
 		{ "Mission1", new[] {
@@ -61,6 +62,29 @@ public static partial class Scenes
 			"#N.........#",
 			"#X.....#.KR#",
 			"############" } },
+		{ "Survival1", new[] {
+			"##############",
+			"#C....p......#",
+			"#H...........#",
+			"#T.....w..G..#",
+			"#N...........#",
+			"#X....p...G..#",
+			"##############" } },
+		{ "Survival2", new[] {
+			"############",
+			"#C...p.....#",
+			"#H.....#.G.#",
+			"#T..w..#...#",
+			"#N.....#.G.#",
+			"#X...p.....#",
+			"############" } },
+		{ "Survival3", new[] {
+			"##########",
+			"#C..p...G#",
+			"#H.w.....#",
+			"#T.....#G#",
+			"#N..p....#",
+			"##########" } },
 		{ "Expansion1", new[] {
 			"##########",
 			"#C.......#",
@@ -176,6 +200,16 @@ public static partial class Scenes
 			switch (c)
 			{
 				case 'S': return Add<SpawnPoint>(Object("SpawnPoint", parent), s => s.spawnWaves = waves);
+				case 'G': return Add<SpawnPoint>(Object("SurvivalSpawn", parent), s => {
+					s.isSurvival = true; s.survivalLoopFrom = 1; s.survivalHealthMultiplier = s.survivalDamageMultiplier = s.survivalScoreMultiplier = 0.5f;
+					s.spawnWaves = new[] {
+						new SpawnPoint.SpawnWave { creepPrefab = soldier, numberOfCreeps = 2, pauseAfterWave = 10 },
+						new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 1, pauseAfterWave = 10 },
+						new SpawnPoint.SpawnWave { creepPrefab = soldier, numberOfCreeps = 3, pauseAfterWave = 10 } }; });
+				case 'w': return Objective<WaveTimeObjective>("WaveTimer", parent, "Survive the waves");
+				case 'p': return Add<PowerUpSpawnPoint>(Object("PowerUpSpawn", parent), p => p.powerups = new[] {
+					new PowerUpSpawnPoint.PowerUp { consumeable = PowerUp("ScoreMultiplierPickup", Item<ScoreMultiplier>("ScoreMultiplier", 1, m => m.multiplierTime = 8)), spawningChance = 0.6f },
+					new PowerUpSpawnPoint.PowerUp { consumeable = PowerUp("HealPickup", Item<HealthPack>("HealthPackPowerUp", 1)), spawningChance = 0.4f } });
 				case 'n': return Add<SpawnPoint>(Object("SpawnPointNorth", parent), s => {
 					s.identifier = "north"; s.spawningOn = false;
 					s.spawnWaves = new[] { new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 5 } }; });
@@ -205,6 +239,12 @@ public static partial class Scenes
 			}
 			return null;
 		});
+		WaveTimeObjective waveTimer = (WaveTimeObjective)UnityEngine.Object.FindObjectOfType(typeof(WaveTimeObjective));
+		if (waveTimer != null)
+		{
+			waveTimer.referenceSpawnPoint = ((SpawnPoint[])UnityEngine.Object.FindObjectsOfType(typeof(SpawnPoint))).First(p => p.isSurvival);
+			Add<PowerUpMananger>(Object("PowerUps"), p => { p.pauseAfterSpawn = 4; p.expireAfter = 10; });
+		}
 		foreach (SpawnPoint s in UnityEngine.Object.FindObjectsOfType(typeof(SpawnPoint)))
 			s.rallyPoint = GameObject.Find("RallyPoint") != null ? GameObject.Find("RallyPoint").GetComponent<RallyPoint>() : null;
 		if (GameObject.Find("RallyPoint2") != null) GameObject.Find("RallyPoint").GetComponent<RallyPoint>().nextRallyPoint = GameObject.Find("RallyPoint2").GetComponent<RallyPoint>();
@@ -235,6 +275,17 @@ public static partial class Scenes
 		Art(Add<VisibilityHighlight>(camera));
 		Add<GameManager>(camera, g => g.ingamePrefab = ingame.GetComponent<InGameState>());
 		return map;
+	}
+
+	/// <summary>A power-up as its prefab: the pickup with its ring, holding what it gives.</summary>
+	static UnlockConsumeable PowerUp(string name, ConsumeableContainer gives)
+	{
+		GameObject prefab = Renderable(name);
+		return Add<UnlockConsumeable>(prefab, u => {
+			u.consumeable = gives;
+			u.powerUpsound = Sound("PowerUp");
+			u.powerUpRingPrefab = Add<PowerUpRing>(Renderable(name + "Ring"));
+		});
 	}
 
 	static MapObjective Objective<T>(string name, Transform parent, string text, Action<T> setup = null) where T : MapObjective

@@ -185,7 +185,18 @@ public static partial class Scenes
 			s.slideshowPicRect = new Rect(10, 10, 120, 120); s.slideshowTextRect = new Rect(150, 10, 140, 180); s.appStoreButtonRect = new Rect(150, 150, 100, 30);
 		});
 		Add<ChapterMap>(Object("ChapterMap", screens.transform), s => s.skin = skin);
-		Add<SurvivalMap>(Object("SurvivalMap", screens.transform), s => { s.skin = s.popupSkin = skin; s.appStoreText = "Unlock in the store."; });
+		Add<SurvivalMap>(Object("SurvivalMap", screens.transform), s => {
+			Art(s);
+			s.skin = s.popupSkin = skin;
+			s.appStoreText = "Unlock in the store.";
+			s.survivalImages = new[] { Engine.Texture("ArenaImage"), Engine.Texture("DepotImage"), Engine.Texture("BunkerImage") };
+			s.survivalLockedImages = new[] { Engine.Texture("ArenaLocked"), Engine.Texture("DepotLocked"), Engine.Texture("BunkerLocked") };
+			s.survivalImageBackground = new Rect(0, 60, 130, 130);
+			s.survivalImage = new Rect(5, 65, 120, 120);
+			s.survivalButton = new Rect(0, 200, 130, 30);
+			s.survivalUnlockButton = new Rect(0, 0, 60, 20);
+			s.appStoreTextRect = new Rect(0, 240, 200, 30);
+		});
 		Add<Briefing>(Object("Briefing", screens.transform), s => s.skin = skin);
 		Add<StarProgressScreen>(Object("StarProgressScreen", screens.transform), s => s.skin = skin);
 		Add<CreditsScreen>(Object("CreditsScreen", screens.transform), s => {

@@ -32,12 +32,10 @@ public static class Play
 	/// <summary>The static state that outlives the engine's objects, as a new process has it.</summary>
 	static void FreshStatics()
 	{
-		foreach (Type t in new[] { typeof(GUIStateManager), typeof(MultiPlatformInput) })
-		{
+		foreach (Type t in new[] { typeof(GUIStateManager), typeof(MultiPlatformInput), typeof(NodeTree) })
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
-		}
+				if (!f.IsLiteral && !f.IsInitOnly && (t != typeof(NodeTree) || f.FieldType == typeof(NodeTree)))
+					f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 	}
 
 	public static Drawn Control(string text)
