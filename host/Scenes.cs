@@ -79,6 +79,13 @@ public static partial class Scenes
 		return Add<T>(Object(label, parent), c => { c.label = label; c.flavourName = flavour; });
 	}
 
+	static ChapterContainer Chapter(Transform parent, string label, string flavour, string music)
+	{
+		ChapterContainer c = Container<ChapterContainer>(parent, label, flavour);
+		c.music = music;
+		return c;
+	}
+
 	static MissionContainer MissionEntry(Transform parent, string label, bool start, string objectives, params MissionContainer[] dependencies)
 	{
 		MissionContainer m = Container<MissionContainer>(parent, label, "Flavor_" + label.Replace(" ", ""));
@@ -111,15 +118,16 @@ public static partial class Scenes
 			MissionContainer m2 = MissionEntry(t, "Hold the Line", false, "Kill all creeps.");
 			MissionContainer m3 = MissionEntry(t, "Breach", false, "Kill all creeps.", m2);
 			MissionContainer m4 = MissionEntry(t, "Queen", false, "Kill the queen.");
+			m4.music = "QueenTheme";
 			MissionContainer m5 = MissionEntry(t, "Purge", false, "Kill all creeps.", m3, m4);
 			return new[] {
 				new Chapter(new[] { new Mission(m1, "m1", "Mission1"), new Mission(m2, "m2", "Mission2") }, Container<ChapterContainer>(t, "OUTPOST", "Flavor_Outpost")),
-				new Chapter(new[] { new Mission(m3, "m3", "Mission3"), new Mission(m4, "m4", "Mission4"), new Mission(m5, "m5", "Mission5") }, Container<ChapterContainer>(t, "HIVE", "Flavor_Hive")),
+				new Chapter(new[] { new Mission(m3, "m3", "Mission3"), new Mission(m4, "m4", "Mission4"), new Mission(m5, "m5", "Mission5") }, Chapter(t, "HIVE", "Flavor_Hive", "HiveTheme")),
 			};
-		}, c => c.unlockForFree = true);
+		}, c => { c.unlockForFree = true; c.music = "StoryTheme"; });
 		Campaign expansion = CampaignPrefab("Expansion", "com.example.expansion", t => new[] {
 			new Chapter(new[] { new Mission(MissionEntry(t, "Outcast", true, "Kill all creeps."), "x1", "Expansion1") }, Container<ChapterContainer>(t, "EXILE", "Flavor_Exile")),
-		}, c => { c.lockedName = "EXPANSION (LOCKED)"; c.appStoreProductKey = "com.example.expansion"; });
+		}, c => { c.lockedName = "EXPANSION (LOCKED)"; c.appStoreProductKey = "com.example.expansion"; c.music = "MissingTrack"; });
 		Campaign survival = CampaignPrefab("Survival", "", t => {
 			MissionContainer arena = MissionEntry(t, "Arena", true, "Survive.");
 			arena.isFree = true;

@@ -124,7 +124,7 @@ public class Chapter {
 	}
 	
 	public string GetMusic () {		
-		if (container.music != null) {
+		if (container.music != string.Empty) {
 			return container.music;
 		}
 		

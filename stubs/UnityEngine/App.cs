@@ -203,12 +203,13 @@ namespace UnityEngine
 			Object asset = null;
 			if (exists && type == typeof(Texture2D)) asset = new Texture2D(name);
 			else if (exists && type == typeof(AudioClip)) asset = new AudioClip(name, 60);
-			return new AssetBundleRequest { asset = asset };
+			return new AssetBundleRequest { loaded = asset };
 		}
 	}
 
 	public sealed class AssetBundleRequest : AsyncOperation
 	{
-		public Object asset { get; internal set; }
+		internal Object loaded;
+		public Object asset { get { return isDone ? loaded : null; } }
 	}
 }
