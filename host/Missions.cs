@@ -274,6 +274,7 @@ public static partial class Scenes
 		Art(Add<CameraController>(camera));
 		Art(Add<VisibilityHighlight>(camera));
 		Add<GameManager>(camera, g => g.ingamePrefab = ingame.GetComponent<InGameState>());
+		Add<AutoLoader>(Object("AutoLoader", map.transform));
 		return map;
 	}
 
@@ -299,8 +300,10 @@ public static partial class Scenes
 		int width = rows[0].Length, height = rows.Length;
 		GameObject go = Object("TileMap");
 		TileMap map = Add<TileMap>(go);
-		TileMapEditorData editor = Add<TileMapEditorData>(go, e => { e.width = width; e.height = height; });
+		MapPaletteEditorData palette = Add<MapPaletteEditorData>(go, p => p.tilePalette = new List<EditorTile> { new EditorTile(), new EditorTile { type = TileType.SolidWall } });
+		TileMapEditorData editor = Add<TileMapEditorData>(go);
 		editor.Init(map);
+		editor.Resize(width, height, palette.tilePalette[0]);
 		map.data = ScriptableObject.CreateInstance(typeof(TileMapData)) as TileMapData;
 		map.data.mesh = new Mesh();
 		map.data.edgeMaterial = new Material(Shader.Find("Edge"));
@@ -313,15 +316,17 @@ public static partial class Scenes
 			{
 				char c = rows[height - 1 - y][x];
 				EditorTile tile = editor.GetField(x, y);
-				tile.type = c == '#' ? TileType.SolidWall : TileType.Floor;
+				tile.type = palette.tilePalette[c == '#' ? 1 : 0].type;
 				MapObject mo = place(c, x, y, go.transform);
-				if (mo != null)
-				{
-					mo.Place(map, x, y);
-					tile.mapObject = mo;
-				}
+				if (mo == null) continue;
+				tile.ClearObjects();
+				Vector3 snapped = editor.ClampAndSnap(new Vector3(x + 0.5f, 0, y + 0.5f));
+				mo.Place(map, Mathf.FloorToInt(snapped.x), Mathf.FloorToInt(snapped.z));
+				tile.mapObject = mo;
 			}
 		MapMeshGenerator.BuildMesh(editor, map.data.mesh);
+		editor.UpdateWallMesh();
+		editor.ShowWallMesh(false);
 		map.width = width;
 		map.height = height;
 		map.tiles = new CompactTile[width * height];
@@ -329,5 +334,30 @@ public static partial class Scenes
 			for (int x = 0; x < width; x++)
 				map.tiles[y * width + x] = new CompactTile(x, y, editor.GetField(x, y));
 		return map;
+	}
+
+	/// <summary>The developer's path test scene: a map, a camera, the path tester and the small tools.</summary>
+	static void BuildPathTest()
+	{
+		BuildMap(new[] {
+			"##########",
+			"#........#",
+			"#..####..#",
+			"#.....#..#",
+			"#........#",
+			"##########" }, (c, x, y, t) => null).Init();
+		GameObject camera = Object("Main Camera");
+		Engine.SetTag(camera, "MainCamera");
+		camera.transform.position = new Vector3(5, 10, 3);
+		camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+		Add<Camera>(camera);
+		Add<TestShortestPath>(camera);
+		Add<ShowScreenSize>(camera);
+		Add<GUIEditing>(camera);
+		Add<DummyTextureMapHighlight>(camera, d => d.whiteTex = Engine.Texture("White"));
+		Add<NoiseScreen>(camera, n => n.effectMeshMaterial = new Material(Shader.Find("Noise")));
+		GameObject arc = Object("SpawnArc");
+		Add<ParticleEmitter>(arc, e => { e.minEnergy = 0.5f; e.maxEnergy = 1; });
+		Add<SpawnArc>(arc);
 	}
 }

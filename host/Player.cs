@@ -17,10 +17,10 @@ public sealed class Player
 
 	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
 
-	public void Down(float x, float y) { Engine.Mouse(x, y, true); Engine.Frame(); }
+	public void Down(float x, float y, int button = 0) { Engine.Mouse(x, y, true, button); Engine.Frame(); }
 	public void Move(float x, float y) { Down(x, y); }
-	public void Up(float x, float y) { Engine.Mouse(x, y, false); Engine.Frame(); }
-	public void Click(float x, float y) { Down(x, y); Up(x, y); }
+	public void Up(float x, float y, int button = 0) { Engine.Mouse(x, y, false, button); Engine.Frame(); }
+	public void Click(float x, float y, int button = 0) { Down(x, y, button); Up(x, y, button); }
 
 	public void Key(string key)
 	{
@@ -54,7 +54,7 @@ public sealed class Player
 		switch (w[0])
 		{
 			case "frames": Frames(int.Parse(w[1])); break;
-			case "click": Click(f(1), f(2)); break;
+			case "click": Click(f(1), f(2), w.Length > 3 && w[3] == "right" ? 1 : 0); break;
 			case "down": Down(f(1), f(2)); break;
 			case "move": Move(f(1), f(2)); break;
 			case "up": Up(f(1), f(2)); break;

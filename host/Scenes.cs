@@ -26,6 +26,7 @@ public static partial class Scenes
 	public static void Register()
 	{
 		Engine.AddScene("Main", BuildMain);
+		Engine.AddScene("PathTest", BuildPathTest);
 		foreach (string mission in Maps.Keys)
 		{
 			string scene = mission;
@@ -176,6 +177,7 @@ public static partial class Scenes
 		Add<AudioSource>(state);
 		Add<MusicPlayer>(state, m => m.menuMusic.music = Engine.Clip("MenuMusic", 120));
 		Add<PlaytomicManager>(state, p => { p.gameID = 4242; p.uniqueID = "game-guid"; p.apiKey = "api-key"; });
+		Add<KongregateManager>(Object("KongregateManager", state.transform));
 
 		GameObject camera = Object("Main Camera");
 		Engine.SetTag(camera, "MainCamera");

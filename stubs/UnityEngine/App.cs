@@ -55,17 +55,17 @@ namespace UnityEngine
 	public static class Input
 	{
 		static Vector3 mouse;
-		static bool held, wasHeld;
+		static bool held, wasHeld, right, wasRight;
 		static float scroll;
 		static readonly HashSet<string> keys = new HashSet<string>(), keysBefore = new HashSet<string>();
 
-		internal static void Reset() { mouse = Vector3.zero; held = wasHeld = false; scroll = 0; keys.Clear(); keysBefore.Clear(); }
+		internal static void Reset() { mouse = Vector3.zero; held = wasHeld = right = wasRight = false; scroll = 0; keys.Clear(); keysBefore.Clear(); }
 
 		/// <summary>The host's device: the mouse in GUI coordinates (y down), as a player moves it.</summary>
-		internal static void SetMouse(float guiX, float guiY, bool down)
+		internal static void SetMouse(float guiX, float guiY, bool down, int button)
 		{
 			mouse = new Vector3(guiX, UnityEngine.Screen.height - guiY, 0);
-			held = down;
+			if (button == 0) held = down; else right = down;
 		}
 		internal static void SetKey(string key, bool down) { if (down) keys.Add(key.ToLowerInvariant()); else keys.Remove(key.ToLowerInvariant()); }
 		internal static void SetScroll(float amount) { scroll = amount; }
@@ -82,15 +82,16 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			wasHeld = held;
+			wasRight = right;
 			GUI.lastMouse = mouse;
 			keysBefore.Clear();
 			keysBefore.UnionWith(keys);
 		}
 
 		public static Vector3 mousePosition { get { return mouse; } }
-		public static bool GetMouseButton(int button) { return button == 0 && held; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && held && !wasHeld; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && !held && wasHeld; }
+		public static bool GetMouseButton(int button) { return button == 0 ? held : right; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 ? held && !wasHeld : right && !wasRight; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 ? !held && wasHeld : !right && wasRight; }
 		public static float GetAxis(string axis) { return axis == "Mouse ScrollWheel" ? scroll : 0; }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key.ToString().ToLowerInvariant()); }
 		public static bool GetKeyDown(string key) { return keys.Contains(key) && !keysBefore.Contains(key); }

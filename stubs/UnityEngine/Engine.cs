@@ -31,8 +31,8 @@ namespace StandIn
 		/// <summary>The controls that the last Repaint drew.</summary>
 		public static IReadOnlyList<Drawn> Drawn { get { return GUI.drawn; } }
 
-		/// <summary>The device: mouse in GUI coordinates (y down), keys, the scroll wheel; the screen size.</summary>
-		public static void Mouse(float x, float y, bool down) { Input.SetMouse(x, y, down); }
+		/// <summary>The device: mouse in GUI coordinates (y down) with its button (0 left, 1 right), keys, the scroll wheel; the screen size.</summary>
+		public static void Mouse(float x, float y, bool down, int button = 0) { Input.SetMouse(x, y, down, button); }
 		public static void Key(string key, bool down) { Input.SetKey(key, down); }
 		public static void Scroll(float amount) { Input.SetScroll(amount); }
 		public static void SetScreen(int width, int height) { UnityEngine.Screen.width = width; UnityEngine.Screen.height = height; }
@@ -212,7 +212,7 @@ namespace StandIn
 		{
 			Action builder;
 			if (!scenes.TryGetValue(name, out builder)) throw new ArgumentException("Unknown scene '" + name + "'");
-			bool first = Application.loadedLevelName == "";
+			bool first = string.IsNullOrEmpty(Application.loadedLevelName);
 			foreach (GameObject go in objects.ToArray())
 				if (go.transform.parent == null && !go.keep && !go.prefab) DestroyNow(go);
 			Application.loadedLevelName = name;
