@@ -172,7 +172,7 @@ public static partial class Scenes
 			foreach (string n in new[] { "Flavor_Story", "Flavor_Outpost", "Flavor_Hive", "Flavor_FirstContact", "Flavor_Expansion" })
 				f.flavors.Add(Engine.Texture(n));
 		});
-		Add<GridZoomer>(state);
+		Add<GridZoomer>(state, g => Art(g));
 		Add<AssetBundleManager>(state, a => a.assetBundleName = "bundle");
 		Add<AudioSource>(state);
 		Add<MusicPlayer>(state, m => m.menuMusic.music = Engine.Clip("MenuMusic", 120));

@@ -129,8 +129,8 @@ namespace UnityEngine
 		static readonly List<string> ids = new List<string>();
 		public static Shader Find(string name) { return new Shader { name = name }; }
 		public static int PropertyToID(string name) { if (!ids.Contains(name)) ids.Add(name); return ids.IndexOf(name); }
-		public static void SetGlobalMatrix(string name, Matrix4x4 m) { globals[name] = m; }
-		public static void SetGlobalTexGenMode(string name, TexGenMode mode) { globals[name] = mode; }
+		public static void SetGlobalMatrix(string name, Matrix4x4 m) { globals[name + " matrix"] = m; }
+		public static void SetGlobalTexGenMode(string name, TexGenMode mode) { globals[name + " texgen"] = mode; }
 		public static void SetGlobalTexture(string name, Texture t) { globals[name] = t; }
 	}
 

@@ -232,3 +232,20 @@ public class MissionSceneTests
 		Play.NoErrors();
 	}
 }
+
+public class OverlayTests
+{
+	[Fact]
+	public void HealthBarsMarkersAndTheRadarMaskAreKeptUpWhileTheFightGoesOn()
+	{
+		Player player = Sortie.Engage();
+		player.Frames(60);
+		VisibilityHighlight radar = Camera.main.GetComponent<VisibilityHighlight>();
+		Assert.True(radar.highlightTex.IsCreated());
+		Assert.Same(radar.highlightTex, Engine.ShaderGlobal("_VisibilityMask"));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(HealthBars)));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(ScreenSideMarker)));
+		Assert.NotEmpty(Actor.GetCreeps());
+		Play.NoErrors();
+	}
+}
