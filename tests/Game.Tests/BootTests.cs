@@ -30,22 +30,12 @@ public class BootTests
 		Assert.True(Play.Mission("Breach").isLocked);
 	}
 
-	static void Win(string label, int score)
-	{
-		Mission m = Play.Mission(label);
-		LevelManager.SelectCampaign(m.GetChapter().campaign);
-		LevelManager.SelectChapter(m.GetChapter());
-		LevelManager.SelectMission(m);
-		Scoring.score = score;
-		LevelManager.Victory(null);
-	}
-
 	[Fact]
 	public void VictoryCompletesScoresAndUnlocksAndASecondBootKeepsIt()
 	{
 		Play.Boot();
 
-		Win("First Contact", 4000);
+		Play.Win("First Contact", 4000);
 
 		Mission first = Play.Mission("First Contact");
 		Assert.True(first.isCompleted);
@@ -67,8 +57,8 @@ public class BootTests
 	{
 		Play.Boot();
 
-		Win("First Contact", 7000);
-		Win("First Contact", 100);
+		Play.Win("First Contact", 7000);
+		Play.Win("First Contact", 100);
 
 		Assert.Equal(7000, Play.Mission("First Contact").score);
 		Assert.Equal(3, Play.Mission("First Contact").stars);
@@ -83,14 +73,14 @@ public class BootTests
 	{
 		Play.Boot();
 
-		Win("First Contact", 100);
-		Win("Hold the Line", 100);
-		Win("Breach", 100);
+		Play.Win("First Contact", 100);
+		Play.Win("Hold the Line", 100);
+		Play.Win("Breach", 100);
 		Assert.False(LevelManager.Campaigns[0].chapters[1].isLocked);
 		Assert.False(Play.Mission("Queen").isLocked);
 		Assert.True(Play.Mission("Purge").isLocked);
 
-		Win("Queen", 100);
+		Play.Win("Queen", 100);
 		Assert.False(Play.Mission("Purge").isLocked);
 	}
 

@@ -74,22 +74,13 @@ public class ItemTests
 
 public class BonusTests
 {
-	static void Win(string label, int score)
-	{
-		Mission m = Play.Mission(label);
-		LevelManager.SelectChapter(m.GetChapter());
-		LevelManager.SelectMission(m);
-		Scoring.score = score;
-		LevelManager.Victory(null);
-	}
-
 	[Fact]
 	public void WithEnoughStarsTheSquadAndItsItemsStartWithTheBonusesOncePerUnit()
 	{
 		Play.Boot();
-		Win("First Contact", 9000);
-		Win("Hold the Line", 9000);
-		Win("Breach", 9000);
+		Play.Win("First Contact", 9000);
+		Play.Win("Hold the Line", 9000);
+		Play.Win("Breach", 9000);
 		Assert.Equal(9, LevelManager.totalStars);
 
 		Player player = Sortie.Load("Queen", newSave: false);

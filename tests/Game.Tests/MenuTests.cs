@@ -64,12 +64,8 @@ public class MenuTests
 	public void TheChapterMapShowsMissionsLockedMissionsRefusePressesAndStarsCount()
 	{
 		Player player = Play.Boot();
-		foreach (string won in new[] { "First Contact", "Hold the Line" })
-		{
-			LevelManager.SelectMission(Play.Mission(won));
-			Scoring.score = won == "First Contact" ? 4000 : 100;
-			LevelManager.Victory(null);
-		}
+		Play.Win("First Contact", 4000);
+		Play.Win("Hold the Line", 100);
 		player.Press("STORY"); player.Frames(5);
 		player.Press("HIVE"); player.Frames(5);
 
@@ -101,9 +97,7 @@ public class MenuTests
 	public void TheAchievementsScreenListsBonusesWithTheirStarsAndScrolls()
 	{
 		Player player = Play.Boot();
-		LevelManager.SelectMission(Play.Mission("First Contact"));
-		Scoring.score = 7000;
-		LevelManager.Victory(null);
+		Play.Win("First Contact", 7000);
 		player.Press("StarProgressButton"); player.Frames(5);
 
 		Assert.Equal(GUIStateManager.sceneState.StarProgressScreen, GUIStateManager.CurrentSceneState);

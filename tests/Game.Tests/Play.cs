@@ -48,6 +48,17 @@ public static class Play
 		return LevelManager.Campaigns.SelectMany(c => c.chapters).SelectMany(c => c.missions).First(m => m.container.label == label);
 	}
 
+	/// <summary>What a won mission saves: LevelManager.Victory with the given score.</summary>
+	public static void Win(string label, int score)
+	{
+		Mission m = Mission(label);
+		LevelManager.SelectCampaign(m.GetChapter().campaign);
+		LevelManager.SelectChapter(m.GetChapter());
+		LevelManager.SelectMission(m);
+		Scoring.score = score;
+		LevelManager.Victory(null);
+	}
+
 	public static void NoErrors()
 	{
 		Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors));

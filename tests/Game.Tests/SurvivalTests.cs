@@ -171,9 +171,7 @@ public class SurvivalTests
 		Assert.Equal(GUIStateManager.sceneState.SurvivalMap, GUIStateManager.CurrentSceneState);
 		Assert.NotNull(Play.Control("" + creepScore));
 
-		LevelManager.SelectMission(Survival("Arena"));
-		Scoring.score = creepScore - 1;
-		LevelManager.Victory(null);
+		Play.Win("Arena", creepScore - 1);
 		Assert.Equal(creepScore, Survival("Arena").score);
 		Play.NoErrors();
 	}

@@ -65,10 +65,7 @@ public class ToolTests
 	[Fact]
 	public void AMissionSceneStartedDirectlyLoadsMainLogsInAndComesBackAsThatMission()
 	{
-		Play.NewSaveFile();
-		Engine.Reset(1);
-		Player player = Player.Boot("Mission2");
-		player.Frames(4);
+		Player player = Play.Boot("Mission2", frames: 4);
 		Assert.Equal("Mission2", Application.loadedLevelName);
 		Assert.Equal("Developer", UserManager.instance.username);
 		Assert.Equal("Hold the Line", LevelManager.currMission.container.label);
@@ -130,10 +127,7 @@ public class ToolTests
 	[Fact]
 	public void ThePathTesterTakesALeftClickStartAndARightClickEndAndDrawsTheLine()
 	{
-		Play.NewSaveFile();
-		Engine.Reset(1);
-		Player player = Player.Boot("PathTest");
-		player.Frames(2);
+		Player player = Play.Boot("PathTest", frames: 2);
 		TestShortestPath tester = (TestShortestPath)UnityEngine.Object.FindObjectOfType(typeof(TestShortestPath));
 		Vector2 start = Sortie.OnScreen(1, 1), end = Sortie.OnScreen(8, 4);
 		string log = Logged(() => {
@@ -148,10 +142,7 @@ public class ToolTests
 	[Fact]
 	public void TheSmallToolsDoTheirJobs()
 	{
-		Play.NewSaveFile();
-		Engine.Reset(1);
-		Player player = Player.Boot("PathTest");
-		player.Frames(30);
+		Player player = Play.Boot("PathTest", frames: 30);
 		Assert.NotNull(Engine.Drawn.FirstOrDefault(d => d.Text == Screen.width + "," + Screen.height));
 		Assert.Equal("White", ((Texture)Engine.ShaderGlobal("_VisibilityMask")).name);
 		Assert.Single(GameObject.Find("SpawnArc").particleEmitter.particles);
