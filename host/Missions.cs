@@ -270,7 +270,7 @@ public static partial class Scenes
 		camera.transform.position = new Vector3(0, 10, 0);
 		camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 		Add<Camera>(camera);
-		Add<InGameGUI>(camera, g => { Art(g); g.skin = g.popupSkin = skin; g.soundPause = Sound("Pause"); });
+		Add<InGameGUI>(camera, g => { Art(g); g.skin = g.popupSkin = skin; g.soundPause = Sound("Pause"); g.menuRect = g.popupRect = new Rect(0, 0, 420, 200); });
 		Art(Add<CameraController>(camera));
 		Art(Add<VisibilityHighlight>(camera));
 		Add<GameManager>(camera, g => g.ingamePrefab = ingame.GetComponent<InGameState>());
