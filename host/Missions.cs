@@ -142,7 +142,7 @@ public static partial class Scenes
 	{
 		GameObject prefab = Renderable(name);
 		Add<ParticleEmitter>(prefab);
-		T item = Art(Add<T>(prefab, d => { d.itemName = name; if (setup != null) setup(d); }));
+		Art(Add<T>(prefab, d => { d.itemName = name; if (setup != null) setup(d); }));
 		return new ConsumeableContainer { prefab = prefab, uses = uses };
 	}
 
