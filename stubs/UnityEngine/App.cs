@@ -31,7 +31,7 @@ namespace UnityEngine
 		public static string loadedLevelName { get; internal set; }
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-		public static string dataPath { get; internal set; } = Path.Combine(AppContext.BaseDirectory, "Data");
+		public static string dataPath { get; } = Path.Combine(AppContext.BaseDirectory, "Data");
 		public static ThreadPriority backgroundLoadingPriority { get; set; }
 		public static void LoadLevel(string name) { Engine.LoadLater(name); }
 		public static void ExternalCall(string function, params object[] args) { Debug.Log("ExternalCall " + function + "(" + string.Join(", ", args) + ")"); }
@@ -56,10 +56,9 @@ namespace UnityEngine
 	{
 		static Vector3 mouse;
 		static bool held, wasHeld, right, wasRight;
-		static float scroll;
 		static readonly HashSet<string> keys = new HashSet<string>(), keysBefore = new HashSet<string>();
 
-		internal static void Reset() { mouse = Vector3.zero; held = wasHeld = right = wasRight = false; scroll = 0; keys.Clear(); keysBefore.Clear(); }
+		internal static void Reset() { mouse = Vector3.zero; held = wasHeld = right = wasRight = false; keys.Clear(); keysBefore.Clear(); }
 
 		/// <summary>The host's device: the mouse in GUI coordinates (y down), as a player moves it.</summary>
 		internal static void SetMouse(float guiX, float guiY, bool down, int button)
@@ -68,7 +67,6 @@ namespace UnityEngine
 			if (button == 0) held = down; else right = down;
 		}
 		internal static void SetKey(string key, bool down) { if (down) keys.Add(key.ToLowerInvariant()); else keys.Remove(key.ToLowerInvariant()); }
-		internal static void SetScroll(float amount) { scroll = amount; }
 
 		internal static IEnumerable<EventType> GuiEvents()
 		{
@@ -92,7 +90,8 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return button == 0 ? held : right; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 ? held && !wasHeld : right && !wasRight; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 ? !held && wasHeld : !right && wasRight; }
-		public static float GetAxis(string axis) { return axis == "Mouse ScrollWheel" ? scroll : 0; }
+		/// <summary>The host's device has no scroll wheel: zoom comes from the W/S keys.</summary>
+		public static float GetAxis(string axis) { return 0; }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key.ToString().ToLowerInvariant()); }
 		public static bool GetKeyDown(string key) { return keys.Contains(key) && !keysBefore.Contains(key); }
 		public static int touchCount { get { return 0; } }

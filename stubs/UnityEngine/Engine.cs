@@ -31,12 +31,10 @@ namespace StandIn
 		/// <summary>The controls that the last Repaint drew.</summary>
 		public static IReadOnlyList<Drawn> Drawn { get { return GUI.drawn; } }
 
-		/// <summary>The device: mouse in GUI coordinates (y down) with its button (0 left, 1 right), keys, the scroll wheel; the screen size.</summary>
+		/// <summary>The device: mouse in GUI coordinates (y down) with its button (0 left, 1 right), keys; the screen size.</summary>
 		public static void Mouse(float x, float y, bool down, int button = 0) { Input.SetMouse(x, y, down, button); }
 		public static void Key(string key, bool down) { Input.SetKey(key, down); }
-		public static void Scroll(float amount) { Input.SetScroll(amount); }
 		public static void SetScreen(int width, int height) { UnityEngine.Screen.width = width; UnityEngine.Screen.height = height; }
-		public static string DataPath { get { return Application.dataPath; } set { Application.dataPath = value; } }
 
 		/// <summary>Blank placeholder art and sound, as an imported asset would be.</summary>
 		public static Texture2D Texture(string name) { return new Texture2D(name); }
