@@ -11,6 +11,11 @@ public sealed class Player
 	{
 		Engine.SetScreen(960, 640);
 		Scenes.Register();
+		if (!Scenes.OpenToStart(scene))
+		{
+			Debug.Log("\"" + scene + "\" is not open to the player (locked or not bought): starting \"Main\" instead.");
+			scene = "Main";
+		}
 		Engine.Load(scene);
 		return new Player();
 	}

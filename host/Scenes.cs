@@ -1,6 +1,7 @@
 // What the game's Unity scenes and prefabs would hold, set up as the inspector would: the "Main"
 // scene with its managers, menu screens and campaign data. Art and sound are blank placeholders.
 using System;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 
@@ -140,6 +141,20 @@ public static partial class Scenes
 		}, c => c.unlockForFree = true);
 		survival.isSurvival = true;
 		return new[] { story, expansion, survival };
+	}
+
+	/// <summary>
+	/// Whether a scene may be started directly: a mission scene only while the game's own rules open its mission
+	/// (its campaign unlocked; a survival mission free, socially unlocked or bought, as SurvivalMap.Enter decides).
+	/// </summary>
+	public static bool OpenToStart(string scene)
+	{
+		foreach (Campaign c in Campaigns())
+			foreach (Mission m in c.chapters.SelectMany(chapter => chapter.missions).Where(m => m.sceneName == scene))
+				if (!c.IsUnlocked() || c.isSurvival && !m.container.isFree && !(m.container.socialUnlock && SaveManager.GetSocialUnlockedSurvival())
+					&& !SaveManager.GetProductBuyState(m.container.appStoreProductKey))
+					return false;
+		return true;
 	}
 
 	static void BuildMain()

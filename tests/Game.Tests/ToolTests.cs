@@ -84,6 +84,22 @@ public class ToolTests
 	}
 
 	[Fact]
+	public void APaidMissionSceneStartedDirectlyEndsOnTheMenuUntilItIsBought()
+	{
+		Play.Boot("Expansion1", frames: 4);
+		Assert.Equal("Main", Application.loadedLevelName);
+		Assert.Equal(GUIStateManager.sceneState.Menu, GUIStateManager.CurrentSceneState);
+		Assert.False(LevelManager.Campaigns[1].IsUnlocked());
+
+		Play.Boot("Survival3", frames: 4);
+		Assert.Equal("Main", Application.loadedLevelName);
+
+		SaveManager.SetProductBuyState("com.example.bunker", true);
+		Play.Boot("Survival3", newSave: false, frames: 4);
+		Assert.Equal("Survival3", Application.loadedLevelName);
+	}
+
+	[Fact]
 	public void AnalyticsLogTheGameStartAndEachMissionsStartEndRetryAndRetreat()
 	{
 		string log = Logged(() => {
