@@ -206,9 +206,10 @@ public static partial class Scenes
 						new SpawnPoint.SpawnWave { creepPrefab = soldier, numberOfCreeps = 2, pauseAfterWave = 10 },
 						new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 1, pauseAfterWave = 10 },
 						new SpawnPoint.SpawnWave { creepPrefab = soldier, numberOfCreeps = 3, pauseAfterWave = 10 } }; });
-				case 'w': return Objective<WaveTimeObjective>("WaveTimer", parent, "Survive the waves");
+				case 'w': return Objective<WaveTimeObjective>("WaveTimer", parent, "Survive the waves", o => o.timedSounds = Array.ConvertAll(new[] { 3, 2, 1 },
+					n => new SurviveObjective.TimedSound { secondsLeft = n, sound = Sound("Countdown" + n, 1, SpeechCategory.Computer, 1) }));
 				case 'p': return Add<PowerUpSpawnPoint>(Object("PowerUpSpawn", parent), p => p.powerups = new[] {
-					new PowerUpSpawnPoint.PowerUp { consumeable = PowerUp("ScoreMultiplierPickup", Item<ScoreMultiplier>("ScoreMultiplier", 1, m => m.multiplierTime = 8)), spawningChance = 0.6f },
+					new PowerUpSpawnPoint.PowerUp { consumeable = PowerUp("ScoreMultiplierPickup", Item<ScoreMultiplier>("ScoreMultiplier", 1)), spawningChance = 0.6f },
 					new PowerUpSpawnPoint.PowerUp { consumeable = PowerUp("HealPickup", Item<HealthPack>("HealthPackPowerUp", 1)), spawningChance = 0.4f } });
 				case 'n': return Add<SpawnPoint>(Object("SpawnPointNorth", parent), s => {
 					s.identifier = "north"; s.spawningOn = false;
@@ -216,7 +217,7 @@ public static partial class Scenes
 				case 'W': return Add<SpawnPointTrigger>(Object("SpawnTrigger", parent), t => { t.radius = 1.5f; t.switchOnIdentifier = "north"; t.switchOffIdentifier = "Spawn*"; });
 				case 'R': return Add<RallyPoint>(Object("RallyPoint", parent), r => r.canHoldCreeps = 1);
 				case 'r': return Add<RallyPoint>(Object("RallyPoint2", parent), r => r.canHoldCreeps = 5);
-				case 'C': return Add<MapCamera>(Object("MapCamera", parent), m => { m.sequenceNumber = 2; if (scene == "Mission2") m.infoText = "Hold the line, $USER."; });
+				case 'C': return Add<MapCamera>(Object("MapCamera", parent), m => { m.sequenceNumber = 2; if (scene == "Mission2") m.infoText = "Hold the line."; });
 				case 'c': return Add<MapCamera>(Object("MapCamera1", parent), m => m.sequenceNumber = 1);
 				case 'K': return Objective<KillAllObjective>("KillAll", parent, "Kill all creeps");
 				case 'Q': return Objective<KillAllObjective>("KillShooters", parent, "Kill the shooters", k => k.killCreepsNamed = "Shooter");
@@ -243,7 +244,7 @@ public static partial class Scenes
 		if (waveTimer != null)
 		{
 			waveTimer.referenceSpawnPoint = ((SpawnPoint[])UnityEngine.Object.FindObjectsOfType(typeof(SpawnPoint))).First(p => p.isSurvival);
-			Add<PowerUpMananger>(Object("PowerUps"), p => { p.pauseAfterSpawn = 4; p.expireAfter = 10; });
+			Add<PowerUpMananger>(Object("PowerUps"));
 		}
 		foreach (SpawnPoint s in UnityEngine.Object.FindObjectsOfType(typeof(SpawnPoint)))
 			s.rallyPoint = GameObject.Find("RallyPoint") != null ? GameObject.Find("RallyPoint").GetComponent<RallyPoint>() : null;
@@ -270,7 +271,10 @@ public static partial class Scenes
 		camera.transform.position = new Vector3(0, 10, 0);
 		camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 		Add<Camera>(camera);
-		Add<InGameGUI>(camera, g => { Art(g); g.skin = g.popupSkin = skin; g.soundPause = Sound("Pause"); g.menuRect = g.popupRect = new Rect(0, 0, 420, 200); });
+		Add<InGameGUI>(camera, g => { Art(g); g.skin = g.popupSkin = skin; g.soundPause = Sound("Pause"); g.menuRect = g.popupRect = new Rect(0, 0, 420, 200);
+			g.progressBonusRect = new Rect(0, 0, 300, 150); g.progressBonusCongratRect.y = 8; g.progressBonusEarnedRect.y = 34; g.progressBonusTitleRect.y = 50;
+			g.progressBonusDescRect.y = 70; g.progressBonusOKButtonRect.y = 104;
+			g.survivalScoreRect = new Rect(60, 4, 100, 20); g.survivalMultiplierRect = new Rect(60, 22, 40, 20); g.survivalMultiplierTimerRect = new Rect(100, 24, 15, 15); });
 		Art(Add<CameraController>(camera));
 		Art(Add<VisibilityHighlight>(camera));
 		Add<GameManager>(camera, g => g.ingamePrefab = ingame.GetComponent<InGameState>());
@@ -291,7 +295,10 @@ public static partial class Scenes
 
 	static MapObjective Objective<T>(string name, Transform parent, string text, Action<T> setup = null) where T : MapObjective
 	{
-		return Add<T>(Object(name, parent), o => { Art(o); o.objectiveText = text; if (setup != null) setup(o); });
+		GameObject go = Object(name, parent);
+		Add<MeshFilter>(go);
+		Add<MeshRenderer>(go, r => r.sharedMaterial = new Material(Shader.Find(name)));
+		return Add<T>(go, o => { Art(o); o.objectiveText = text; if (setup != null) setup(o); });
 	}
 
 	/// <summary>A map made with the editor's own steps; place() puts an object on a letter's tile.</summary>
@@ -300,8 +307,9 @@ public static partial class Scenes
 		int width = rows[0].Length, height = rows.Length;
 		GameObject go = Object("TileMap");
 		TileMap map = Add<TileMap>(go);
-		MapPaletteEditorData palette = Add<MapPaletteEditorData>(go, p => p.tilePalette = new List<EditorTile> { new EditorTile(), new EditorTile { type = TileType.SolidWall } });
-		TileMapEditorData editor = Add<TileMapEditorData>(go);
+		GameObject editorData = Object("EditorData", go.transform);
+		MapPaletteEditorData palette = Add<MapPaletteEditorData>(editorData, p => p.tilePalette = new List<EditorTile> { new EditorTile(), new EditorTile { type = TileType.SolidWall } });
+		TileMapEditorData editor = Add<TileMapEditorData>(editorData);
 		editor.Init(map);
 		editor.Resize(width, height, palette.tilePalette[0]);
 		map.data = ScriptableObject.CreateInstance(typeof(TileMapData)) as TileMapData;
@@ -327,6 +335,7 @@ public static partial class Scenes
 		MapMeshGenerator.BuildMesh(editor, map.data.mesh);
 		editor.UpdateWallMesh();
 		editor.ShowWallMesh(false);
+		map.Validate();
 		map.width = width;
 		map.height = height;
 		map.tiles = new CompactTile[width * height];

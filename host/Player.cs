@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using StandIn;
 using UnityEngine;
 
@@ -66,7 +67,10 @@ public sealed class Player
 			case "key": Key(w[1]); break;
 			case "press": Press(line.Trim().Substring(6)); break;
 			case "show": foreach (Drawn d in Engine.Drawn) Console.WriteLine(d); break;
-			case "send": Send(w[1], w[2], string.Join(" ", w.Skip(3))); break;
+			case "send":
+				Match match = Regex.Match(line.Trim(), "^send +(?:\"([^\"]*)\"|(\\S+)) +(\\S+) ?(.*)$");
+				Send(match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value, match.Groups[3].Value, match.Groups[4].Value);
+				break;
 			default: throw new ArgumentException("Unknown command '" + w[0] + "'");
 		}
 	}

@@ -117,7 +117,7 @@ public static partial class Scenes
 	{
 		Campaign story = CampaignPrefab("Story", "", t => {
 			MissionContainer m1 = MissionEntry(t, "First Contact", true, "Kill all creeps.");
-			MissionContainer m2 = MissionEntry(t, "Hold the Line", false, "Kill all creeps.");
+			MissionContainer m2 = MissionEntry(t, "Hold the Line", false, "Hold the spots, visit the far end and survive.");
 			MissionContainer m3 = MissionEntry(t, "Breach", false, "Kill all creeps.", m2);
 			MissionContainer m4 = MissionEntry(t, "Queen", false, "Kill the queen.");
 			m4.music = "QueenTheme";
@@ -189,7 +189,7 @@ public static partial class Scenes
 		});
 		Add<GridZoomer>(state, g => Art(g));
 		Add<AssetBundleManager>(state, a => a.assetBundleName = "bundle");
-		Add<AudioSource>(state);
+		Add<AudioSource>(state, a => a.volume = 0.5f);
 		Add<MusicPlayer>(state, m => m.menuMusic.music = Engine.Clip("MenuMusic", 120));
 		Add<PlaytomicManager>(state, p => { p.gameID = 4242; p.uniqueID = "game-guid"; p.apiKey = "api-key"; });
 		Add<KongregateManager>(Object("KongregateManager", state.transform));
@@ -220,12 +220,13 @@ public static partial class Scenes
 			s.survivalImage = new Rect(5, 65, 120, 120);
 			s.survivalButton = new Rect(0, 200, 130, 30);
 			s.survivalUnlockButton = new Rect(0, 0, 60, 20);
-			s.appStoreTextRect = new Rect(0, 240, 200, 30);
+			s.appStoreTextRect = new Rect(-420, 240, 410, 30);
 		});
-		Add<Briefing>(Object("Briefing", screens.transform), s => s.skin = skin);
+		Add<Briefing>(Object("Briefing", screens.transform), s => { s.skin = skin; s.scoreGroupRect = new Rect(300, 230, 120, 50); s.scoreRect = new Rect(8, 24, 104, 22); });
 		Add<StarProgressScreen>(Object("StarProgressScreen", screens.transform), s => s.skin = skin);
 		Add<CreditsScreen>(Object("CreditsScreen", screens.transform), s => {
 			s.skin = skin;
+			s.starTexture = Engine.Texture("CreditsStar");
 			s.creditsList = new[] {
 				new CreditsScreen.CreditsEntry { text = "PROGRAMMING", isHeadline = true },
 				new CreditsScreen.CreditsEntry { text = "A. Coder" },

@@ -176,7 +176,7 @@ namespace UnityEngine
 		/// <summary>Logs the line (there is no scene view); the same line drawn again is not logged again.</summary>
 		public static void DrawLine(Vector3 start, Vector3 end, Color color)
 		{
-			string line = "DrawLine " + start + " -> " + end;
+			string line = "DrawLine " + start + " -> " + end + " " + color;
 			if (line != lastLine) Log(line);
 			lastLine = line;
 		}

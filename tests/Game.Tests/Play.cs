@@ -124,6 +124,12 @@ public static class Sortie
 		player.Down(700, 40);
 		for (int i = 0; i < 80; i++) player.Key("s");
 		player.Up(700, 40);
+		Centre(player);
+	}
+
+	/// <summary>Scrolls the map's middle to the middle of the screen.</summary>
+	public static void Centre(Player player)
+	{
 		Vector2 centre = OnScreen(new Vector3(TileMap.instance.width / 2f, 0, TileMap.instance.height / 2f));
 		Drag(player, new Vector2(700, 40), new Vector2(700, 40) + new Vector2(480, 320) - centre, 8);
 		player.Frames(30);

@@ -131,21 +131,29 @@ public class SurvivalTests
 	}
 
 	[Fact]
-	public void PowerUpsAppearAMarineTakesThemAndTheNextWaveButtonClearsThem()
+	public void PowerUpsAppearAMarineTakesThemTheyExpireAndTheNextWaveButtonClearsThem()
 	{
 		Player player = Arena();
-		for (int i = 0; i < 200 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
+		Sortie.ZoomOut(player);
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
 		UnlockConsumeable powerUp = (UnlockConsumeable)UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable));
 		Assert.NotNull(powerUp);
 		bool multiplier = powerUp.consumeable.GetDeployableObject() is ScoreMultiplier;
-		Sortie.ZoomOut(player);
+		Sortie.Centre(player);
 		Marine healer = Sortie.Marine("Healer");
 		Assert.True(Sortie.WalkTo(player, healer, powerUp.x_pos, powerUp.y_pos));
 		player.Frames(2);
 		Assert.True(powerUp == null);
 		if (multiplier) Assert.Equal(2, Scoring.CurrentMultiplier);
 
-		for (int i = 0; i < 200 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
+		UnityEngine.Object unused = UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable));
+		player.Frames(140);
+		Assert.True(unused != null);
+		player.Frames(15);
+		Assert.True(unused == null);
+
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
 		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)));
 		NextWave(player);
 		player.Frames(2);

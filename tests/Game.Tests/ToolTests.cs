@@ -23,7 +23,10 @@ public class ToolTests
 		Play.Boot();
 		TileMap map = null;
 		Engine.Build(() => map = Scenes.BuildMap(new[] { "#######", "#..#..#", "#.....#", "#######" }, (c, x, y, t) => null));
-		TileMapEditorData editor = map.GetComponent<TileMapEditorData>();
+		TileMapEditorData editor = map.transform.FindChild("EditorData").GetComponent<TileMapEditorData>();
+		Assert.True(map.renderer.enabled);
+		Assert.Same(map.data.mesh, map.GetComponent<MeshFilter>().sharedMesh);
+		Assert.False(editor.renderer.enabled);
 		Assert.Equal(7, editor.width);
 		Assert.Equal(4, editor.height);
 		Assert.Equal(TileType.SolidWall, editor.GetField(3, 2).type);
@@ -45,7 +48,7 @@ public class ToolTests
 		MapObject cut = null;
 		Engine.Build(() => {
 			TileMap map = Scenes.BuildMap(new[] { "####", "#..#", "####" }, (c, x, y, t) => x == 2 && y == 1 ? Scenes.Add<RallyPoint>(Scenes.Object("Cut", t)) : null);
-			editor = map.GetComponent<TileMapEditorData>();
+			editor = map.transform.FindChild("EditorData").GetComponent<TileMapEditorData>();
 			cut = editor.GetField(2, 1).mapObject;
 		});
 		editor.Resize(2, 3, null);
