@@ -53,9 +53,13 @@ public class CreditsTree : NodeTree
             
             if(MultiPlatformInput.GetInput(out t))
             {
-                // Only the frame's first call carries the movement (repeat calls report no delta),
-                // so the several events of one frame move the list once.
-                scrollPos -= t.deltaPosition.y;
+                // Only a moving pointer scrolls: a press measures its delta from where the previous
+                // press ended, and repeat calls in a frame report Stationary, so the several
+                // events of one frame move the list once.
+                if(t.phase == TouchPhase.Moved)
+                {
+                    scrollPos -= t.deltaPosition.y;
+                }
             }
             else
                 scrollPos -= Time.deltaTime * cs.scrollSpeed;

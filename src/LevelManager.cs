@@ -93,8 +93,8 @@ public class LevelManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Runs once per instance; campaigns are cloned from prefabs and parented to this object so
-	/// they live as long as it does.
+	/// Runs once per instance and commander; campaigns are cloned from prefabs and parented to this
+	/// object so they live as long as it does.
 	/// </summary>
 	public static void LoadLevels () {	
 		if (loadedOnce) {

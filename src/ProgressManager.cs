@@ -38,6 +38,7 @@ public class ProgressManager : MonoBehaviour {
         if (_instance == null) {
             _instance = this;
         }
+        appRated = SaveManager.GetRatedApp();
         // Requires skin to be assigned and to contain these nine styles.
         bonusStyleActive = skin.GetStyle("ProgressBonus");
         bonusRequiredStyleActive = skin.GetStyle("ProgressBonusRequired");

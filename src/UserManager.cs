@@ -31,8 +31,11 @@ public class UserManager : MonoBehaviour
 	
 	public void Login(string pUsername)
 	{
+		// Levels are reloaded when the username changes, because save keys depend on it.
+		if (pUsername != username) {
+			LevelManager.loadedOnce = false;
+		}
 		username = pUsername;
-		// Levels are reloaded after the username changes, because save keys depend on it.
 		LevelManager.LoadLevels();
 	}
 	

@@ -53,6 +53,36 @@ public class BootTests
 	}
 
 	[Fact]
+	public void EachCommanderHasTheirOwnSavesAndLastPlayedMission()
+	{
+		Play.Boot("Mission1", frames: 4);
+		Assert.Equal("Developer", UserManager.instance.username);
+		Play.Win("First Contact", 100);
+
+		Play.Boot(newSave: false);
+		Assert.Equal("Player1", UserManager.instance.username);
+		Assert.False(Play.Mission("First Contact").isCompleted);
+		Assert.Null(LevelManager.lastPlayedMission);
+		Assert.Equal(0, LevelManager.totalStars);
+
+		UserManager.instance.Login("Developer");
+		Assert.True(Play.Mission("First Contact").isCompleted);
+		Assert.Equal("First Contact", LevelManager.lastPlayedMission.container.label);
+		Assert.Equal(1, LevelManager.totalStars);
+	}
+
+	[Fact]
+	public void TheStarsForRatingTheGameAreKeptAtTheNextStart()
+	{
+		Player player = Play.Boot();
+		player.Command("send \"Game State\" RatedApp done");
+		Assert.Equal(ProgressManager.StarsForRating(), LevelManager.totalStars);
+
+		Play.Boot(newSave: false);
+		Assert.Equal(ProgressManager.StarsForRating(), LevelManager.totalStars);
+	}
+
+	[Fact]
 	public void TheHigherScoreIsKeptAndStarsFollowTheThresholds()
 	{
 		Play.Boot();

@@ -114,7 +114,7 @@ public class MenuTests
 	static float CoderY() { return Engine.Drawn.First(d => d.Text == "A. Coder" && d.Alpha > 0).Rect.y; }
 
 	[Fact]
-	public void TheCreditsScrollByThemselvesAfterThePauseAndCanBeDragged()
+	public void TheCreditsScrollByThemselvesAfterThePauseAndCanBeDraggedButNotTapped()
 	{
 		Player player = Play.Boot();
 		player.Press("CreditsButton");
@@ -127,6 +127,9 @@ public class MenuTests
 		player.Frames(40);
 		float scrolled = CoderY();
 		Assert.True(scrolled < start);
+
+		player.Click(480, 500); player.Click(480, 100);
+		Assert.Equal(scrolled, CoderY(), 1);
 
 		player.Down(480, 300);
 		float dragStart = CoderY();
