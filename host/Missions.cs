@@ -111,8 +111,8 @@ public static partial class Scenes
 	{
 		GameObject prefab = Engine.Prefab(name);
 		Add<ParticleEmitter>(prefab);
-		if (typeof(T) == typeof(BeamWeapon)) Add<ParticleRenderer>(prefab, r => r.sharedMaterial = new Material(Shader.Find("Beam")));
-		return Add<T>(prefab, w => { w.damage = damage; w.attackRange = range; w.coolDown = coolDown; w.sound = Sound(name + "Shot"); });
+		if (typeof(BeamWeapon).IsAssignableFrom(typeof(T))) Add<ParticleRenderer>(prefab, r => r.sharedMaterial = new Material(Shader.Find("Beam")));
+		return Art(Add<T>(prefab, w => { w.damage = damage; w.attackRange = range; w.coolDown = coolDown; w.sound = Sound(name + "Shot"); w.isRanged = !(w is MeleeWeapon || w is SteppedMelee); }));
 	}
 
 	static GameObject Renderable(string name)
@@ -149,6 +149,7 @@ public static partial class Scenes
 	static Marine MarinePrefab<T>(string name, Weapon weapon, ConsumeableContainer item) where T : Marine
 	{
 		Marine m = Unit<T>(name, 100, weapon, x => {
+			x.turnToNewTargetTime = 0.5f;
 			x.availableContainers = new ConsumeableContainer[0];
 			x.specialCooldown = 2;
 			x.soundSelected = Sound(name + "Selected", 1, SpeechCategory.Marine, 1);
@@ -171,28 +172,41 @@ public static partial class Scenes
 		fonts = new[] { new Font { name = "Menu_12" }, new Font { name = "Menu_24" } };
 		GUISkin skin = Skin("InGameSkin");
 		Weapon rifle = Weapon<ProjectileWeapon>("Rifle", 5, 4, 0.5f);
-		Weapon sniperRifle = Weapon<ProjectileWeapon>("SniperRifle", 12, 7, 1.5f);
+		Weapon sniperRifle = Weapon<SniperRifle>("SniperRifle", 12, 7, 1.5f);
 		Weapon claws = Weapon<MeleeWeapon>("Claws", 4, 1, 0.5f);
 		Weapon spitter = Weapon<ProjectileWeapon>("Spitter", 2, 3, 1);
-		GameObject turret = Renderable("Turret");
-		Add<ArmedSprite>(Object("base", turret.transform));
+		GameObject turret = Renderable("Turret"), turretBase = Object("base", turret.transform);
+		Add<MeshFilter>(turretBase);
+		Add<MeshRenderer>(turretBase, r => r.sharedMaterial = new Material(Shader.Find("TurretBase")));
+		Add<ArmedSprite>(turretBase);
 		Art(Add<DeployableMarine>(turret));
 		Add<StaticMarine>(turret, t => { Art(t); t.health = 60; t.speed = 0; t.weaponPrefab = rifle; t.availableContainers = new ConsumeableContainer[0]; });
 		var marines = new Dictionary<char, Marine> {
 			{ 'H', MarinePrefab<Healer>("Healer", rifle, Item<HealthPack>("HealthPack", 2)) },
-			{ 'T', MarinePrefab<Tank>("Tank", Weapon<AoeWeapon>("Flamer", 6, 2.5f, 0), Item<DeployableGrenade>("Grenade", 3, g => {
+			{ 'T', MarinePrefab<Tank>("Tank", Weapon<AoeWeapon>("Flamer", 6, 2.5f, 0.5f), Item<DeployableGrenade>("Grenade", 3, g => {
 				g.needsLineOfSight = true;
 				Add<Grenade>(g.gameObject, n => { n.speed = 8; n.throwRange = 6; n.damageRange = 1.5f; n.damageAtCenter = 100; n.damageAtEdge = 50; });
 			})) },
 			{ 'N', MarinePrefab<Sniper>("Sniper", sniperRifle, Item<DeployableCloak>("Cloak", -1, c => c.alwaysLegal = true)) },
-			{ 'X', MarinePrefab<Mech>("Mech", Weapon<BeamWeapon>("BeamRifle", 3, 5, 0), new ConsumeableContainer { prefab = turret, uses = -1 }) },
+			{ 'X', MarinePrefab<Mech>("Mech", Weapon<ContinuousBeamRifle>("BeamRifle", 3, 5, 0), new ConsumeableContainer { prefab = turret, uses = -1 }) },
 		};
 		Critter soldier = Unit<SoldierCreep>("Soldier", 60, claws, c => c.survivalScore = 100);
 		Critter shooter = Unit<ShooterCreep>("Shooter", 40, spitter, c => c.survivalScore = 150);
 		Critter stalker = Unit<StealthCreep>("Stalker", 40, claws, c => c.survivalScore = 200);
+		StunGun stunGun = Weapon<StunGun>("StunGun", 1.5f, 4, 5);
+		stunGun.damageType = DamageType.Stun;
+		stunGun.arcPrefab = Engine.Prefab("StunArc");
+		Add<ParticleEmitter>(stunGun.arcPrefab, e => { e.minEnergy = 0.5f; e.maxEnergy = 1; });
+		Add<SpawnArc>(stunGun.arcPrefab);
+		Critter stunner = Unit<ShooterCreep>("Stunner", 40, stunGun, c => c.survivalScore = 150);
+		SlowDownGun slowGun = Weapon<SlowDownGun>("SlowDownGun", 0, 4, 3);
+		slowGun.bulletPrefab = Add<SlowDownBullet>(Engine.Prefab("SlowDownBullet"), b => { Add<ParticleEmitter>(b.gameObject); b.speed = 6; b.victimEffect = Engine.Prefab("Slowed"); });
+		Add<ParticleEmitter>(slowGun.bulletPrefab.victimEffect);
+		Critter slower = Unit<ShooterCreep>("Slower", 40, slowGun, c => c.survivalScore = 150);
+		Critter brute = Unit<SoldierCreep>("Brute", 80, Weapon<SteppedMelee>("Cleaver", 5, 1, 0), c => { c.survivalScore = 250; c.speed = 1; c.attackAnimSpeed = 1; });
 		SpawnPoint.SpawnWave[] waves = {
-			new SpawnPoint.SpawnWave { creepPrefab = scene == "Mission5" ? stalker : soldier, numberOfCreeps = 3, pauseAfterWave = 8 },
-			new SpawnPoint.SpawnWave { creepPrefab = shooter, numberOfCreeps = 2, pauseAfterWave = 8 } };
+			new SpawnPoint.SpawnWave { creepPrefab = scene == "Mission3" ? brute : scene == "Mission4" ? stunner : scene == "Mission5" ? stalker : soldier, numberOfCreeps = 3, pauseAfterWave = 8 },
+			new SpawnPoint.SpawnWave { creepPrefab = scene == "Mission5" ? slower : shooter, numberOfCreeps = 2, pauseAfterWave = 8 } };
 
 		TileMap map = BuildMap(rows, (c, x, y, parent) => {
 			if (marines.ContainsKey(c)) return Add<MarineStartPoint>(Object("Start" + c, parent), s => s.customPrefab = marines[c]);

@@ -94,9 +94,9 @@ public static partial class Scenes
 		m.startMission = start;
 		m.objectives = objectives;
 		m.bonus = "Well done, $USER: finish under par time.";
-		m.parTime = 120;
-		m.scoreForTwoStars = 3000;
-		m.scoreForThreeStars = 6000;
+		m.parTime = 60;
+		m.scoreForTwoStars = 15000;
+		m.scoreForThreeStars = 22000;
 		m.Dependencies = dependencies;
 		return m;
 	}
@@ -174,6 +174,13 @@ public static partial class Scenes
 				Add<ArmorBonus>(bonuses, b => { b.starsRequired = 4; b.bonusName = "Armor"; b.description = "Thicker armor"; }),
 				Add<SpeedBonus>(bonuses, b => { b.starsRequired = 6; b.bonusName = "Speed"; b.description = "Faster marines"; }),
 				Add<HealBonus>(bonuses, b => { b.starsRequired = 9; b.bonusName = "Heal"; b.description = "Stronger heals"; }),
+				Add<GrenadeBonus>(bonuses, b => { b.starsRequired = 11; b.bonusName = "Grenade"; b.description = "Bigger grenades"; }),
+				Add<HealerRifleBonus>(bonuses, b => { b.starsRequired = 13; b.bonusName = "Healer rifle"; b.description = "Stronger healer rifle"; }),
+				Add<MechWeaponBonus>(bonuses, b => { b.starsRequired = 15; b.bonusName = "Mech beam"; b.description = "Stronger mech beam"; }),
+				Add<SniperReloadBonus>(bonuses, b => { b.starsRequired = 17; b.bonusName = "Sniper reload"; b.description = "Faster sniper reload"; }),
+				Add<StealthBonus>(bonuses, b => { b.starsRequired = 19; b.bonusName = "Stealth"; b.description = "Faster cloaked sniper"; }),
+				Add<TankWeaponBonus>(bonuses, b => { b.starsRequired = 22; b.bonusName = "Flamer"; b.description = "Faster flamer"; }),
+				Add<TurretBonus>(bonuses, b => { b.starsRequired = 25; b.bonusName = "Turret"; b.description = "Stronger turret"; }),
 			};
 		});
 		Add<SoundManager>(state);

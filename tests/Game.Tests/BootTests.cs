@@ -35,11 +35,11 @@ public class BootTests
 	{
 		Play.Boot();
 
-		Play.Win("First Contact", 4000);
+		Play.Win("First Contact", 16000);
 
 		Mission first = Play.Mission("First Contact");
 		Assert.True(first.isCompleted);
-		Assert.Equal(4000, first.score);
+		Assert.Equal(16000, first.score);
 		Assert.Equal(2, first.stars);
 		Assert.Equal(2, LevelManager.totalStars);
 		Assert.False(Play.Mission("Hold the Line").isLocked);
@@ -47,7 +47,7 @@ public class BootTests
 		Play.Boot(newSave: false);
 
 		Assert.True(Play.Mission("First Contact").isCompleted);
-		Assert.Equal(4000, Play.Mission("First Contact").score);
+		Assert.Equal(16000, Play.Mission("First Contact").score);
 		Assert.False(Play.Mission("Hold the Line").isLocked);
 		Assert.Equal(2, LevelManager.totalStars);
 	}
@@ -87,10 +87,10 @@ public class BootTests
 	{
 		Play.Boot();
 
-		Play.Win("First Contact", 7000);
+		Play.Win("First Contact", 23000);
 		Play.Win("First Contact", 100);
 
-		Assert.Equal(7000, Play.Mission("First Contact").score);
+		Assert.Equal(23000, Play.Mission("First Contact").score);
 		Assert.Equal(3, Play.Mission("First Contact").stars);
 		MissionContainer c = Play.Mission("First Contact").container;
 		Assert.Equal(1, Scoring.ScoreToStars(c, c.scoreForTwoStars));

@@ -9,7 +9,7 @@ public class ItemTests
 	/// <summary>The centre of a marine's icon on the HUD (Healer, Tank, Sniper, Mech from the top).</summary>
 	static Vector2 Icon(int index) { return new Vector2(64, 154 + 136 * index); }
 
-	static ConsumeableContainer Carried(Marine m) { return m.availableContainers[0]; }
+	public static ConsumeableContainer Carried(Marine m) { return m.availableContainers[0]; }
 
 	[Fact]
 	public void DraggingFromTheIconsThrowsGrenadesHealsCloaksAndPlacesTheTurret()
@@ -48,7 +48,9 @@ public class ItemTests
 
 		Sortie.Drag(player, Icon(3), Sortie.OnScreen(2, 1));
 		for (int i = 0; i < 60 && !Actor.GetMarines().Any(m => m is StaticMarine); i++) player.Frames(1);
-		Assert.Contains(Actor.GetMarines(), m => m is StaticMarine);
+		Marine turret = Actor.GetMarines().Single(m => m is StaticMarine);
+		for (int i = 0; i < 200 && turret.weapon.lastAttackTime == 0; i++) player.Frames(1);
+		Assert.True(turret.weapon.lastAttackTime > 0);
 		Play.NoErrors();
 	}
 
@@ -75,28 +77,38 @@ public class ItemTests
 public class BonusTests
 {
 	[Fact]
-	public void WithEnoughStarsTheSquadAndItsItemsStartWithTheBonusesOncePerUnit()
+	public void WithEnoughStarsEveryBonusIsListedActiveAndTheSquadAndItsItemsStartWithItOncePerUnit()
 	{
-		Play.Boot();
-		Play.Win("First Contact", 9000);
-		Play.Win("Hold the Line", 9000);
-		Play.Win("Breach", 9000);
-		Assert.Equal(9, LevelManager.totalStars);
+		Player player = Play.Boot();
+		foreach (Mission m in LevelManager.Campaigns.SelectMany(c => c.chapters).SelectMany(c => c.missions)) Play.Win(m.container.label, 23000);
+		Assert.Equal(27, LevelManager.totalStars);
+		player.Press("StarProgressButton"); player.Frames(5);
+		Assert.All(ProgressManager.GetAllBonuses(), b => Assert.Equal("ProgressBonusRequired", Play.Control(b.starsRequired + " STARS").Style));
 
-		Player player = Sortie.Load("Queen", newSave: false);
-		Marine tank = Sortie.Marine("Tank");
+		player = Sortie.Load("Queen", newSave: false);
+		Marine tank = Sortie.Marine("Tank"), healer = Sortie.Marine("Healer"), sniper = Sortie.Marine("Sniper"), mech = Sortie.Marine("Mech");
 		Assert.Equal(2 * 1.05f, tank.speed, 3);
 		Assert.Equal(0.95f, tank.damageFromNormal, 3);
+		Assert.Equal(0.5f / 1.05f, tank.turnToNewTargetTime, 3);
+		Assert.Equal(5 * 1.1f, healer.weapon.damage, 3);
+		Assert.Equal(3 * 1.1f, mech.weapon.damage, 3);
+		Assert.Equal(1.5f * 0.9f, sniper.weapon.coolDown, 3);
+		Assert.Equal(0.5f * 0.9f, tank.weapon.coolDown, 3);
+		Assert.Equal(1.05f * 1.05f, sniper.stealthSpeed, 3);
 
 		InGameState.instance.Retry("test");
 		player.Frames(5);
 		Assert.Equal(2 * 1.05f, Sortie.Marine("Tank").speed, 3);
 
-		Marine healer = Sortie.Marine("Healer");
-		HealthPack pack = healer.availableContainers[0].prefab.GetComponent<HealthPack>();
+		HealthPack pack = ItemTests.Carried(Sortie.Marine("Healer")).prefab.GetComponent<HealthPack>();
 		Assert.Equal(50, pack.healPoints);
-		HealthPack placed = (HealthPack)UnityEngine.Object.Instantiate(pack);
-		Assert.Equal(50 * 1.05f, placed.healPoints, 3);
+		Assert.Equal(50 * 1.05f, ((HealthPack)UnityEngine.Object.Instantiate(pack)).healPoints, 3);
+		DeployableGrenade grenade = ItemTests.Carried(Sortie.Marine("Tank")).prefab.GetComponent<DeployableGrenade>();
+		Assert.Equal(100 * 1.1f, ((DeployableGrenade)UnityEngine.Object.Instantiate(grenade)).GetComponent<Grenade>().damageAtCenter, 3);
+		StaticMarine turret = ItemTests.Carried(Sortie.Marine("Mech")).prefab.GetComponent<StaticMarine>();
+		StaticMarine placed = (StaticMarine)UnityEngine.Object.Instantiate(turret, new Vector3(5.5f, 0, 1.5f), Quaternion.identity);
+		player.Frames(1);
+		Assert.Equal(5 * 1.1f, placed.weapon.damage, 3);
 	}
 
 	[Fact]

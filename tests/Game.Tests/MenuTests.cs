@@ -64,7 +64,7 @@ public class MenuTests
 	public void TheChapterMapShowsMissionsLockedMissionsRefusePressesAndStarsCount()
 	{
 		Player player = Play.Boot();
-		Play.Win("First Contact", 4000);
+		Play.Win("First Contact", 16000);
 		Play.Win("Hold the Line", 100);
 		player.Press("STORY"); player.Frames(5);
 		player.Press("HIVE"); player.Frames(5);
@@ -78,7 +78,7 @@ public class MenuTests
 		player.Press("BackButton"); player.Frames(5);
 		player.Press("OUTPOST"); player.Frames(5);
 		Assert.Equal(3, Engine.Drawn.Count(d => d.Style == "LiveStar" && d.Alpha > 0));
-		Assert.True(Drawn("4100"));
+		Assert.True(Drawn("16100"));
 	}
 
 	[Fact]
@@ -97,7 +97,7 @@ public class MenuTests
 	public void TheAchievementsScreenListsBonusesWithTheirStarsAndScrolls()
 	{
 		Player player = Play.Boot();
-		Play.Win("First Contact", 7000);
+		Play.Win("First Contact", 23000);
 		player.Press("StarProgressButton"); player.Frames(5);
 
 		Assert.Equal(GUIStateManager.sceneState.StarProgressScreen, GUIStateManager.CurrentSceneState);

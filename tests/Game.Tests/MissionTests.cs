@@ -106,6 +106,9 @@ public class MissionPlayTests
 		if (Play.Control("OK") != null) { player.Press("OK"); player.Frames(2); }
 		Assert.NotNull(Play.Control("VICTORY"));
 		Assert.Equal(Scoring.stars, Engine.Drawn.Count(d => d.Texture == "starTexture"));
+		Assert.Equal(3, Scoring.stars);
+		InGameState.instance.GetComponent<Scoring>().CalculateScore(won.container.parTime * 1.5f, InGameState.instance.initialMarines);
+		Assert.True(Scoring.stars < 3);
 
 		player.Press("COMPLETE MISSION");
 		player.Frames(8);

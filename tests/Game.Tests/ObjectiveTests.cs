@@ -54,10 +54,13 @@ public class ObjectiveTests
 public class ObjectiveRuleTests
 {
 	/// <summary>A small mission scene of the host's kind, from the given text map, played as First Contact.</summary>
-	public static Player Scene(params string[] rows)
+	public static Player Scene(params string[] rows) { return Scene("Rules", rows); }
+
+	/// <summary>A small mission scene whose spawn points send the waves of the named mission.</summary>
+	public static Player Scene(string wavesOf, string[] rows)
 	{
 		Player player = Play.Boot();
-		Engine.AddScene("Rules", () => Scenes.BuildMission("Rules", rows));
+		Engine.AddScene("Rules", () => Scenes.BuildMission(wavesOf, rows));
 		Mission m = Play.Mission("First Contact");
 		LevelManager.SelectChapter(m.GetChapter());
 		LevelManager.SelectMission(m);
