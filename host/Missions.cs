@@ -115,12 +115,22 @@ public static partial class Scenes
 		return Art(Add<T>(prefab, w => { w.damage = damage; w.attackRange = range; w.coolDown = coolDown; w.sound = Sound(name + "Shot"); w.isRanged = !(w is MeleeWeapon || w is SteppedMelee); }));
 	}
 
-	static GameObject Renderable(string name)
+	static GameObject Renderable(string name) { return Renderable(Engine.Prefab(name)); }
+
+	/// <summary>Gives the object a mesh and a renderer with a placeholder material named after it.</summary>
+	static GameObject Renderable(GameObject go)
 	{
-		GameObject prefab = Engine.Prefab(name);
-		Add<MeshFilter>(prefab);
-		Add<MeshRenderer>(prefab, r => r.sharedMaterial = new Material(Shader.Find(name)));
-		return prefab;
+		Add<MeshFilter>(go);
+		Add<MeshRenderer>(go, r => r.sharedMaterial = new Material(Shader.Find(go.name)));
+		return go;
+	}
+
+	/// <summary>The arc effect: one particle kept alive by SpawnArc.</summary>
+	static GameObject Arc(GameObject go)
+	{
+		Add<ParticleEmitter>(go, e => { e.minEnergy = 0.5f; e.maxEnergy = 1; });
+		Add<SpawnArc>(go);
+		return go;
 	}
 
 	static T Unit<T>(string name, float health, Weapon weapon, Action<T> setup = null) where T : Actor
@@ -175,10 +185,8 @@ public static partial class Scenes
 		Weapon sniperRifle = Weapon<SniperRifle>("SniperRifle", 12, 7, 1.5f);
 		Weapon claws = Weapon<MeleeWeapon>("Claws", 4, 1, 0.5f);
 		Weapon spitter = Weapon<ProjectileWeapon>("Spitter", 2, 3, 1);
-		GameObject turret = Renderable("Turret"), turretBase = Object("base", turret.transform);
-		Add<MeshFilter>(turretBase);
-		Add<MeshRenderer>(turretBase, r => r.sharedMaterial = new Material(Shader.Find("TurretBase")));
-		Add<ArmedSprite>(turretBase);
+		GameObject turret = Renderable("Turret");
+		Add<ArmedSprite>(Renderable(Object("base", turret.transform)));
 		Art(Add<DeployableMarine>(turret));
 		Add<StaticMarine>(turret, t => { Art(t); t.health = 60; t.speed = 0; t.weaponPrefab = rifle; t.availableContainers = new ConsumeableContainer[0]; });
 		var marines = new Dictionary<char, Marine> {
@@ -195,9 +203,7 @@ public static partial class Scenes
 		Critter stalker = Unit<StealthCreep>("Stalker", 40, claws, c => c.survivalScore = 200);
 		StunGun stunGun = Weapon<StunGun>("StunGun", 1.5f, 4, 5);
 		stunGun.damageType = DamageType.Stun;
-		stunGun.arcPrefab = Engine.Prefab("StunArc");
-		Add<ParticleEmitter>(stunGun.arcPrefab, e => { e.minEnergy = 0.5f; e.maxEnergy = 1; });
-		Add<SpawnArc>(stunGun.arcPrefab);
+		stunGun.arcPrefab = Arc(Engine.Prefab("StunArc"));
 		Critter stunner = Unit<ShooterCreep>("Stunner", 40, stunGun, c => c.survivalScore = 150);
 		SlowDownGun slowGun = Weapon<SlowDownGun>("SlowDownGun", 0, 4, 3);
 		slowGun.bulletPrefab = Add<SlowDownBullet>(Engine.Prefab("SlowDownBullet"), b => { Add<ParticleEmitter>(b.gameObject); b.speed = 6; b.victimEffect = Engine.Prefab("Slowed"); });
@@ -309,10 +315,7 @@ public static partial class Scenes
 
 	static MapObjective Objective<T>(string name, Transform parent, string text, Action<T> setup = null) where T : MapObjective
 	{
-		GameObject go = Object(name, parent);
-		Add<MeshFilter>(go);
-		Add<MeshRenderer>(go, r => r.sharedMaterial = new Material(Shader.Find(name)));
-		return Add<T>(go, o => { Art(o); o.objectiveText = text; if (setup != null) setup(o); });
+		return Add<T>(Renderable(Object(name, parent)), o => { Art(o); o.objectiveText = text; if (setup != null) setup(o); });
 	}
 
 	/// <summary>A map made with the editor's own steps; place() puts an object on a letter's tile.</summary>
@@ -379,8 +382,6 @@ public static partial class Scenes
 		Add<GUIEditing>(camera);
 		Add<DummyTextureMapHighlight>(camera, d => d.whiteTex = Engine.Texture("White"));
 		Add<NoiseScreen>(camera, n => n.effectMeshMaterial = new Material(Shader.Find("Noise")));
-		GameObject arc = Object("SpawnArc");
-		Add<ParticleEmitter>(arc, e => { e.minEnergy = 0.5f; e.maxEnergy = 1; });
-		Add<SpawnArc>(arc);
+		Arc(Object("SpawnArc"));
 	}
 }

@@ -149,6 +149,7 @@ public static partial class Scenes
 	/// </summary>
 	public static bool OpenToStart(string scene)
 	{
+		if (!Maps.ContainsKey(scene)) return true;
 		foreach (Campaign c in Campaigns())
 			foreach (Mission m in c.chapters.SelectMany(chapter => chapter.missions).Where(m => m.sceneName == scene))
 				if (!c.IsUnlocked() || c.isSurvival && !m.container.isFree && !(m.container.socialUnlock && SaveManager.GetSocialUnlockedSurvival())

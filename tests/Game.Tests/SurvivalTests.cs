@@ -130,13 +130,19 @@ public class SurvivalTests
 		Assert.Equal(0, Scoring.CurrentMultiplier);
 	}
 
+	/// <summary>Plays until a power-up lies on the map (at most 20 s) and returns it.</summary>
+	static UnlockConsumeable NextPowerUp(Player player)
+	{
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable)) == null; i++) player.Frames(1);
+		return (UnlockConsumeable)UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable));
+	}
+
 	[Fact]
 	public void PowerUpsAppearAMarineTakesThemTheyExpireAndTheNextWaveButtonClearsThem()
 	{
 		Player player = Arena();
 		Sortie.ZoomOut(player);
-		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
-		UnlockConsumeable powerUp = (UnlockConsumeable)UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable));
+		UnlockConsumeable powerUp = NextPowerUp(player);
 		Assert.NotNull(powerUp);
 		bool multiplier = powerUp.consumeable.GetDeployableObject() is ScoreMultiplier;
 		Sortie.Centre(player);
@@ -146,15 +152,13 @@ public class SurvivalTests
 		Assert.True(powerUp == null);
 		if (multiplier) Assert.Equal(2, Scoring.CurrentMultiplier);
 
-		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
-		UnityEngine.Object unused = UnityEngine.Object.FindObjectOfType(typeof(UnlockConsumeable));
+		UnlockConsumeable unused = NextPowerUp(player);
 		player.Frames(140);
 		Assert.True(unused != null);
 		player.Frames(15);
 		Assert.True(unused == null);
 
-		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)).Length == 0; i++) player.Frames(1);
-		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)));
+		Assert.NotNull(NextPowerUp(player));
 		NextWave(player);
 		player.Frames(2);
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(UnlockConsumeable)));
