@@ -28,6 +28,8 @@ public static class SaveManager
 	
 	public static bool AddCommander(string pName)
 	{
+		string names = PlayerPrefs.GetString(PlayerNames);
+		PlayerPrefs.SetString(PlayerNames, names == string.Empty ? pName : names + "|" + pName);
 		return true;
 	}
 	

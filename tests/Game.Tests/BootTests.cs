@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -16,6 +17,20 @@ public class BootTests
 		Assert.Equal("Player1", UserManager.instance.username);
 		Assert.Equal(new[] { "Story", "Expansion", "Survival" }, LevelManager.Campaigns.Select(c => c.name));
 		Play.NoErrors();
+	}
+
+	[Fact]
+	public void TheFirstCommanderIsSavedAndTheNextBootLogsThemInWithTheirProgress()
+	{
+		string save = Play.NewSaveFile();
+		Play.Boot(newSave: false);
+		Assert.Contains("PlayerNames\tPlayer1", File.ReadAllLines(save));
+		Play.Win("First Contact", 100);
+
+		Play.Boot(newSave: false);
+		Assert.Contains("PlayerNames\tPlayer1", File.ReadAllLines(save));
+		Assert.Equal("Player1", UserManager.instance.username);
+		Assert.True(Play.Mission("First Contact").isCompleted);
 	}
 
 	[Fact]
