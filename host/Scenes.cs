@@ -217,7 +217,7 @@ public static partial class Scenes
 			s.appStoreRect = new Rect(0, 60, 300, 200); s.slideshowPicBackgroundRect = new Rect(0, 0, 140, 140);
 			s.slideshowPicRect = new Rect(10, 10, 120, 120); s.slideshowTextRect = new Rect(150, 10, 140, 180); s.appStoreButtonRect = new Rect(150, 150, 100, 30);
 		});
-		Add<ChapterMap>(Object("ChapterMap", screens.transform), s => s.skin = skin);
+		Add<ChapterMap>(Object("ChapterMap", screens.transform), s => { s.skin = skin; s.scoreGroupRect = new Rect(340, 260, 120, 50); s.scoreRect = new Rect(8, 24, 104, 22); });
 		Add<SurvivalMap>(Object("SurvivalMap", screens.transform), s => {
 			Art(s);
 			s.skin = s.popupSkin = skin;
