@@ -280,7 +280,9 @@ public static partial class Scenes
 			Add<MeshRenderer>(path);
 			s.pathHighlighterPrefab = Add<PathHighlighter>(path);
 			s.screenSideMarkerPrefab = Art(Add<ScreenSideMarker>(Engine.Prefab("ScreenSideMarker")));
-			s.healthBarsPrefab = Art(Add<HealthBars>(Engine.Prefab("HealthBars")));
+			GameObject bars = Engine.Prefab("HealthBars");
+			Add<ParticleEmitter>(bars);
+			s.healthBarsPrefab = Art(Add<HealthBars>(bars));
 			s.soundGameStart = Sound("GameStart");
 			s.soundGameVictory = Sound("Victory");
 			s.soundGameFail = Sound("Fail");

@@ -303,6 +303,7 @@ public class Actor : ArmedSprite {
 			Debug.LogError("Could not find a tile for " + 
 							gameObject.name + " to start on ");
 			enabled = false;
+			return;
 		}
 		walking = false;
 		lerpPos = 0;
@@ -840,7 +841,8 @@ public class Actor : ArmedSprite {
 					|| (tile.reservedBy != null 
 						&& tile.reservedBy is Marine
 						&& this is Marine
-						&& tile.reservedBy != this)
+						&& tile.reservedBy != this
+						&& !isReturnPath)
 
 
 					//I should not walk through a friend

@@ -105,6 +105,7 @@ public class AnimSetup
 		// across to keep the current frame.
 		renderer.material.mainTextureScale = old.mainTextureScale;
 		renderer.material.mainTextureOffset = old.mainTextureOffset;
+		MonoBehaviour.Destroy(old);
 	}
 	
 	public void OnDestroy()

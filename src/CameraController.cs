@@ -127,7 +127,8 @@ public class CameraController : MonoBehaviour
 	
 	void Start ()
 	{
-		map = ((MapCamera) FindObjectOfType(typeof(MapCamera))).transform.parent;
+		MapCamera mapCamera = (MapCamera) FindObjectOfType(typeof(MapCamera));
+		map = mapCamera != null ? mapCamera.transform.parent : null;
 		if (map == null)
 			{
 			Debug.LogError("No MapCamera found on this map");
@@ -223,6 +224,11 @@ public class CameraController : MonoBehaviour
 	void Ready ()
 	{
 		enabled = true;
+	}
+	
+	void OnDestroy ()
+	{
+		GameManager.Ready -= Ready;
 	}
 	
 	public void ClearInputState ()

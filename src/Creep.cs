@@ -24,8 +24,8 @@ public class StealthCreep : Critter {
 	}
 	public override void IsSpotted() {
 		DeStealth();
-		// Each spot raises damage by the modifier again, so repeated spotting compounds it.
-		weapon.damage=weapon.damage+weapon.damage*damageModifier;
+		// The modifier is applied to the prefab's damage, so repeated spotting never compounds it.
+		weapon.damage=weaponPrefab.damage+weaponPrefab.damage*damageModifier;
 		nextStealthTime=Time.time+1.0f;
 	}
 	protected override void StepThink() {
@@ -279,7 +279,7 @@ public class Critter : Actor {
 			ShoutToPeers(this,GetVisualPosition(),posTile,Mode.Track,null);
 			return;
 		}
-		else if(mode!=Mode.Attack && mode!=Mode.Chase) {
+		else if(mode!=Mode.Attack && mode!=Mode.Chase && mode!=Mode.Flight) {
 			SetTarget(posTile,false,null);
 			if(mode!=Mode.Track) {
 				mode=Mode.Track;

@@ -36,7 +36,7 @@ public class GridMesh : SpriteMesh {
 		
 		Vector3 p2 = p0 + new Vector3(0, 0, zMax);
 		
-		Vector3 p3 = p1 + new Vector3(0, 1, zMax);
+		Vector3 p3 = p1 + new Vector3(0, 0, zMax);
 
 		if(flip)
 		{

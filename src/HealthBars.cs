@@ -65,6 +65,17 @@ public class HealthBars : MonoBehaviour {
     AddHealthBars(Actor.GetCreeps(), critters:true);
   }
 
+  /// <summary>
+  /// The bars requested this frame are handed to the particle emitter, which shows them until the
+  /// next frame's requests replace them.
+  /// </summary>
+  void LateUpdate() {
+    if (particleEmitter != null) {
+      particleEmitter.particles = requestedParticles.ToArray();
+    }
+    requestedParticles.Clear();
+  }
+
   public static void RequestBar(Vector3 position, float progress, Color highColor, Color lowColor) {
     RequestBar(position, progress, highColor, lowColor, 0.1f);
   }

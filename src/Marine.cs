@@ -225,6 +225,9 @@ public class Marine : Actor, HasDirectionalArrow {
 		pathPriority=priority;
 		leader=null;
 		DeployableObject deployable=GetDeployable(containerIndex);
+		if(deployable==null) {
+			return;
+		}
 		// Line-of-sight gadgets deploy immediately or not at all, with no walking.
 		if(deployable.needsLineOfSight) {
 			if(deployable.alwaysLegal || CanDeployLine(containerIndex,targetPos)) {

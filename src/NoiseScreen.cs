@@ -58,7 +58,7 @@ public class NoiseScreen : MonoBehaviour
 		
 		if(_effectMeshMaterial != null)
 		{
-			Graphics.DrawMesh(effectMesh.mesh, m, effectMeshMaterial, layer, Camera.main);
+			Graphics.DrawMesh(effectMesh.mesh, m, _effectMeshMaterial, layer, Camera.main);
 		}
 	}
 	

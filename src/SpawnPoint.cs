@@ -148,6 +148,10 @@ public class SpawnPoint : MapObject
                     basicCreep.SetNextRallyPoint(rallyPoint);
                 }
                 spawnedThisWave++;
+                if (isSurvival && spawnedThisWave == 1)
+                {
+                    survivalSpawnTime = Time.time + currentWave.pauseAfterWave;
+                }
 
                 waitOneFrame = false;
             }
@@ -156,10 +160,15 @@ public class SpawnPoint : MapObject
                 waitOneFrame = true;
             }
         }
+        else
+        {
+            waitOneFrame = false;
+        }
         if (isSurvival)
         {
-            // Survival times the next wave from the first spawn of this wave, not from the last.
-            if (spawnedThisWave <= 1)
+            // Survival times the next wave from the first spawn of this wave, not from the last;
+            // until one has spawned (or in a wave without creeps), from now.
+            if (spawnedThisWave == 0)
             {
                 survivalSpawnTime = Time.time + currentWave.pauseAfterWave;
             }

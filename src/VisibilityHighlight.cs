@@ -212,8 +212,7 @@ public class VisibilityHighlight : MonoBehaviour
         tempCamera.clearFlags = CameraClearFlags.SolidColor;
         tempCamera.targetTexture = highlightTex;
 		tempCamera.depth = -3;
-        // Integer division of pixel sizes, so the aspect is truncated, e.g. 1920/1080 gives 1.
-        tempCamera.aspect = mainCam.pixelWidth/mainCam.pixelHeight;
+        tempCamera.aspect = (float)mainCam.pixelWidth/mainCam.pixelHeight;
 	}
 	
 	void LateUpdate()
@@ -230,7 +229,7 @@ public class VisibilityHighlight : MonoBehaviour
 		// Maps eye-space coordinates into 0-1 mask UVs: half a unit over the ortho size, centred
 		// at 0.5.
 		float smallScale = 0.5f/tempCamera.orthographicSize;
-		float bigScale = smallScale * (mainCam.pixelHeight/Screen.realWidth); 
+		float bigScale = smallScale * ((float)mainCam.pixelHeight/Screen.realWidth); 
 		Matrix4x4 mat4 = Matrix4x4.TRS(new Vector3(0.5f + tempCamera.rect.xMin, 0.5f, 0), 
 		                               Quaternion.identity, 
 		                           new Vector3(bigScale, smallScale, 1));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -22,6 +23,29 @@ public class FightTests
 		for (int i = 0; i < 300 && mech != null; i++) player.Frames(1);
 		Assert.True(mech == null);
 		Play.NoErrors();
+	}
+
+	[Fact]
+	public void AHurtCreepFleesAndAHitWhileItHealsDoesNotTurnItBack()
+	{
+		Player player = ObjectiveRuleTests.Scene("Rules", new[] { "############", "#C#.......Z#", "#X#....S...#", "############" });
+		for (int i = 0; i < 100 && Actor.GetCreeps().Count == 0; i++) player.Frames(1);
+		Critter soldier = Actor.GetCreeps().First();
+		Marine mech = Sortie.Marine("Mech");
+		Func<Critter.Mode> mode = () => (Critter.Mode)typeof(Critter).GetProperty("mode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(soldier);
+		soldier.fleeThreshold = 30;
+		soldier.reengageThreshold = 50;
+		soldier.ApplyDamage(35, DamageType.Normal, mech);
+		player.Frames(1);
+		Assert.Equal(Critter.Mode.Flight, mode());
+
+		soldier.Heal(15);
+		soldier.ApplyDamage(5, DamageType.Normal, mech);
+		player.Frames(2);
+		Assert.Equal(Critter.Mode.Flight, mode());
+		soldier.Heal(20);
+		player.Frames(1);
+		Assert.Equal(Critter.Mode.Search, mode());
 	}
 
 	[Fact]

@@ -55,22 +55,27 @@ public class ItemTests
 	}
 
 	[Fact]
-	public void AStealthCreepCloaksAndIsSeenAgain()
+	public void AStealthCreepCloaksAndIsSeenAgainWithItsLoopsExtraDamageOnce()
 	{
 		Player player = Sortie.Load("Purge");
 		for (int i = 0; i < 10 && InGameState.instance.IsPaused; i++) Sortie.Tap(player);
-		bool cloaked = false, seen = false;
-		for (int i = 0; i < 600 && !(cloaked && seen); i++)
+		bool cloaked = false;
+		int seenFrames = 0;
+		for (int i = 0; i < 600 && !(cloaked && seenFrames > 20); i++)
 		{
 			player.Frames(1);
-			foreach (Critter c in Actor.GetCreeps().Where(c => c is StealthCreep))
+			foreach (StealthCreep c in Actor.GetCreeps().OfType<StealthCreep>())
 			{
+				// What a survival spawn point gives a stalker on a later loop.
+				c.damageModifier = 0.5f;
 				cloaked |= c.IsStealthed();
-				seen |= cloaked && !c.IsStealthed();
+				if (!cloaked || c.IsStealthed()) continue;
+				seenFrames++;
+				Assert.Equal(c.weaponPrefab.damage * 1.5f, c.weapon.damage);
 			}
 		}
 		Assert.True(cloaked);
-		Assert.True(seen);
+		Assert.True(seenFrames > 20);
 	}
 }
 

@@ -246,7 +246,20 @@ public class OverlayTests
 		VisibilityHighlight radar = Camera.main.GetComponent<VisibilityHighlight>();
 		Assert.True(radar.highlightTex.IsCreated());
 		Assert.Same(radar.highlightTex, Engine.ShaderGlobal("_VisibilityMask"));
-		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(HealthBars)));
+		// The mask is rendered and mapped at the screen's 960x640 aspect.
+		Assert.Equal(1.5f, GameObject.Find("ViewAreaHighlightTempCam").camera.aspect);
+		Matrix4x4 mask = (Matrix4x4)Engine.ShaderGlobal("_VisibilityMaskMat matrix");
+		Assert.Equal(mask[1, 1] / 1.5f, mask[0, 0], 5);
+		GridMesh grid = new GridMesh();
+		grid.Build(2, 2);
+		Assert.All(grid.mesh.vertices, v => Assert.InRange(v.y, 0f, 1f));
+
+		HealthBars bars = (HealthBars)UnityEngine.Object.FindObjectOfType(typeof(HealthBars));
+		HealthBars.RequestBar(Vector3.zero, 0.5f, Color.green, Color.red);
+		player.Frames(1);
+		Assert.Equal(3, bars.particleEmitter.particles.Length);
+		player.Frames(1);
+		Assert.Empty(bars.particleEmitter.particles);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(ScreenSideMarker)));
 		Assert.NotEmpty(Actor.GetCreeps());
 		Play.NoErrors();
