@@ -93,7 +93,7 @@ public class BriefingTree : NodeTree
 				starStyle = GUI.skin.GetStyle("DeadStar");
 			
 			Rect starRect = GUIUtil.ScaleRect(briefing.firstStarRect);
-			starRect.x += i * starRect.width + briefing.starSpacing * Screen.styleScale;
+			starRect.x += i * (starRect.width + briefing.starSpacing * Screen.styleScale);
 			
 			GUI.Box(starRect, string.Empty, starStyle);
 		}

@@ -23,7 +23,7 @@ public class ChapterNode : ZoomNode
 	{
 		//draw node
 		string buttonStyle = (LevelManager.LevelLocking() && chapter.isLocked ? "ChapterButtonInactive" : "ChapterButton");
-		// Locked chapters are never pressable, yet editor dragging is still allowed.
-		DrawMovableButton(chapter.container.label, buttonStyle, allowInput && !chapter.isLocked, allowInput, chapter.container);
+		// Locked chapters are not pressable while level locking is on, yet editor dragging is still allowed.
+		DrawMovableButton(chapter.container.label, buttonStyle, allowInput && !(LevelManager.LevelLocking() && chapter.isLocked), allowInput, chapter.container);
 	}
 }

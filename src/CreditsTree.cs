@@ -61,10 +61,10 @@ public class CreditsTree : NodeTree
                     scrollPos -= t.deltaPosition.y;
                 }
             }
-            else
+            else if(Event.current.type == EventType.Repaint)
                 scrollPos -= Time.deltaTime * cs.scrollSpeed;
         }
-        else
+        else if(Event.current.type == EventType.Repaint)
             currentPauseBeforeScroll += Time.deltaTime;
 
         float y = scrollPos;

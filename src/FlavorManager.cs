@@ -166,17 +166,19 @@ public class FlavorManager : MonoBehaviour
 		if(fileName == null)
 			yield break;
 		
+		// The loading flag is set before waiting for the bundle, so repeat requests meanwhile
+		// start no duplicate coroutines.
+		entry.loadingTexture = true;
 		while(AssetBundleManager.IsLoaded == false)
 		{
 			yield return null;
 		}
 		
-		// The loading flag is set only after the bundle is ready, so repeat requests before then
-		// may start duplicate coroutines.
-		entry.loadingTexture = true;
 		yield return AssetBundleManager.Instance.StartCoroutine(AssetBundleManager.LoadImage(fileName));
 		
-		entry.slowTexture = AssetBundleManager.GetImage(fileName);
+		// An entry evicted while loading keeps no texture.
+		if(!entry.cancelLoad)
+			entry.slowTexture = AssetBundleManager.GetImage(fileName);
 		
 		entry.cancelLoad = false;
 		entry.loadingTexture = false;

@@ -181,7 +181,7 @@ public class GUIUtil : MonoBehaviour
 				dragSpeed = Mathf.Lerp(dragSpeed, 0f, Time.deltaTime);
 			}
 			
-			offset = Mathf.Clamp(offset, -sizeDiff, 0f);
+			offset = Mathf.Clamp(offset, -Mathf.Max(sizeDiff, 0f), 0f);
 			
 			if (sizeDiff > 0f)
 			{

@@ -539,9 +539,9 @@ public class InGameGUI : MonoBehaviour
 			GUI.matrix = matrix;
 			guiColor.a = 1.0f;
 			GUI.color = guiColor;
-			// The countdown only runs at normal time scale. While paused (timeScale 0) or slowed,
-			// the announcement stays frozen on screen.
-			if(Time.timeScale==1.0f)
+			// The countdown only runs at normal time scale, once a frame (on Repaint). While paused
+			// (timeScale 0) or slowed, the announcement stays frozen on screen.
+			if(Time.timeScale==1.0f && Event.current.type == EventType.Repaint)
 				waveAnnoncementDurationLeft -= Time.deltaTime;
 		}
 		

@@ -52,7 +52,7 @@ public class LevelNode : ZoomNode {
 				Rect starPos = GUIUtil.ScaleRect(chapterMap.firstStarRect);
 				// Star positions use the node center set by the last DrawMovableButton, so stars
 				// must be drawn after the node.
-				starPos.x += position.x + (i * starPos.width + chapterMap.starSpacing * Screen.styleScale);
+				starPos.x += position.x + i * (starPos.width + chapterMap.starSpacing * Screen.styleScale);
 				starPos.y += position.y;
 				GUI.Box(starPos, "", starStyle);
 			}

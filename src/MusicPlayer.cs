@@ -43,12 +43,12 @@ public class MusicPlayer : MonoBehaviour {
 	
 	private void OnLevelWasLoaded ()
     {
+        // Stops an earlier pending load so a quick level change cannot start a stale track
+        // after the new one.
+        StopCoroutine("LoadMusic");
         if (Application.loadedLevelName == "Main") {
 			ChangeToMusic(menuMusic);
 		} else {
-			// Stops an earlier pending load so a quick level change cannot start a stale track
-			// after the new one.
-			StopCoroutine("LoadMusic");
 			string song = string.Empty;
 			if (LevelManager.IsLoaded() && LevelManager.currMission != null) {
 				song = LevelManager.currMission.GetMusic();

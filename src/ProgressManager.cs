@@ -234,6 +234,11 @@ public class ProgressManager : MonoBehaviour {
         GUIBlocker.BeginGroup(r, bonusStyle);
         // Positions go through GUIUtil.ScaleRect while the group rect r is passed unscaled.
         GUI.Label(
+            GUIUtil.ScaleRect(bonusNameRect),
+            b.bonusName,
+            bonusStyle
+            );
+        GUI.Label(
             GUIUtil.ScaleRect(bonusStarsRequiredRect),
             ("" + b.starsRequired + " stars").ToUpper(),
             bonusRequiredStyle

@@ -61,7 +61,9 @@ public class ZoomNode
 		Vector2 size = buttonStyle.CalcSize(new GUIContent(label));
 		buttonPos.width = size.x;
 		buttonPos.height = size.y;
-		DrawZoomButton(buttonPos, buttonStyle, allowInput, (allowEdit ? (Object)container : null));
+		buttonPos = DrawZoomButton(buttonPos, buttonStyle, allowInput, (allowEdit ? (Object)container : null));
+		rect.x = buttonPos.x;
+		rect.y = buttonPos.y;
 		position.x = buttonPos.x + buttonPos.width * 0.5f;
 		position.y = buttonPos.y + buttonPos.height * 0.5f;
 	}
@@ -70,8 +72,8 @@ public class ZoomNode
 	//editedObject is an object that should be saved (ie, save to the world space editor when dragged)
 	protected Rect DrawZoomButton(Rect r, GUIStyle style, bool allowInput, Object editedObject)
 	{
-		// canPress disables the control while still drawing it; it is reset to true only on the
-		// non-editing path.
+		// canPress disables the control while still drawing it; it is reset to true before
+		// returning.
 		GUI.enabled = canPress;
 
 		if (Application.isEditor && GUIEditing.on && editedObject != null)
@@ -121,6 +123,7 @@ public class ZoomNode
 			}
 			
 			GUI.Label(r, label, style);
+			GUI.enabled = true;
 			return r;
 		}
 		

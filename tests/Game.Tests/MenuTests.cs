@@ -78,6 +78,10 @@ public class MenuTests
 		player.Press("BackButton"); player.Frames(5);
 		player.Press("OUTPOST"); player.Frames(5);
 		Assert.Equal(3, Engine.Drawn.Count(d => d.Style == "LiveStar" && d.Alpha > 0));
+		Drawn[] stars = Engine.Drawn.Where(d => d.Style.EndsWith("Star") && d.Alpha > 0).OrderBy(d => d.Rect.x).Take(3).ToArray();
+		float gap = stars[1].Rect.x - stars[0].Rect.xMax;
+		Assert.True(gap > 0);
+		Assert.Equal(gap, stars[2].Rect.x - stars[1].Rect.xMax);
 		Assert.True(Drawn("16100"));
 	}
 
@@ -104,6 +108,8 @@ public class MenuTests
 		Assert.True(Drawn("3"));
 		Assert.Equal("ProgressBonusRequired", Play.Control("2 STARS").Style);
 		Assert.Equal("ProgressBonusRequiredInactive", Play.Control("4 STARS").Style);
+		Assert.Equal("ProgressBonus", Play.Control("Aim").Style);
+		Assert.Equal("ProgressBonusInactive", Play.Control("Armor").Style);
 
 		Rect before = Play.Control("2 STARS").Rect;
 		player.Down(400, 400); player.Move(400, 360); player.Move(400, 320); player.Up(400, 320);

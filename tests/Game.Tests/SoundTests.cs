@@ -111,5 +111,25 @@ public class SoundTests
 		Assert.Null(FlavorManager.GetImage("Flavor_Nowhere"));
 		player.Frames(3);
 		Play.NoErrors();
+
+		// Asked for again and again before the bundle is in, an image is loaded once and stays
+		// among the newest two.
+		player = Play.Boot(frames: 0);
+		flavours = GameObject.Find("Game State").GetComponent<FlavorManager>();
+		for (int i = 0; i < 3; i++) FlavorManager.GetImage("Flavor_Story");
+		player.Frames(3);
+		FlavorManager.GetImage("Flavor_Hive");
+		player.Frames(3);
+		Assert.NotSame(flavours.GetImageSlow("Flavor_Story"), FlavorManager.GetImage("Flavor_Story"));
+
+		// One pushed out while still loading keeps no hi-res copy.
+		player = Play.Boot(frames: 0);
+		flavours = GameObject.Find("Game State").GetComponent<FlavorManager>();
+		FlavorManager.GetImage("Flavor_Story");
+		player.Frames(1);
+		FlavorManager.GetImage("Flavor_Hive");
+		FlavorManager.GetImage("Flavor_Outpost");
+		player.Frames(3);
+		Assert.Same(flavours.GetImageSlow("Flavor_Story"), FlavorManager.GetImage("Flavor_Story"));
 	}
 }

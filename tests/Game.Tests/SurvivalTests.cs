@@ -91,12 +91,23 @@ public class SurvivalTests
 	[Fact]
 	public void WavesComeOnTheTimerTheButtonCallsTheNextAtOnceAndKillsScoreWithTheMultiplier()
 	{
-		Player player = Arena();
+		Player player = Map();
+		player.Press("ARENA");
+		for (int i = 0; i < 20 && Actor.GetCreeps().Count == 0; i++) player.Frames(1);
+		float firstSpawn = Time.time;
+		Sortie.Tap(player);
 		Assert.False(InGameState.instance.IsPaused);
 		WaveTimeObjective timer = (WaveTimeObjective)UnityEngine.Object.FindObjectOfType(typeof(WaveTimeObjective));
 		for (int i = 0; i < 200 && timer.currentWave < 1; i++) player.Frames(1);
 		Assert.Equal(1, timer.currentWave);
+		// The wave's second soldier waited for the first to leave the spawn tile; the next wave is
+		// timed from the first.
+		Assert.True(Time.time > firstSpawn + 0.5f);
+		Assert.Equal(firstSpawn + 10, timer.referenceSpawnPoint.spawnTime, 3);
 		player.Frames(1);
+		Assert.NotNull(Play.Control("Wave 1"));
+		// The announcement stays for its five seconds.
+		player.Frames(50);
 		Assert.NotNull(Play.Control("Wave 1"));
 
 		int wave = timer.currentWave, creeps = Actor.GetCreeps().Count;
