@@ -114,6 +114,16 @@ public class SpawnPoint : MapObject
         {
             return;
         }
+        if (isSurvival)
+        {
+            // Survival times the next wave from the first spawn of this wave, not from the last:
+            // the time is set on every frame up to and including that spawn (or, in a wave without
+            // creeps, on the frame it ends).
+            if (spawnedThisWave == 0)
+            {
+                survivalSpawnTime = Time.time + currentWave.pauseAfterWave;
+            }
+        }
         if (currentWave.creepPrefab != null
             && GetTile().occupiesMe == null)
         {
@@ -148,10 +158,6 @@ public class SpawnPoint : MapObject
                     basicCreep.SetNextRallyPoint(rallyPoint);
                 }
                 spawnedThisWave++;
-                if (isSurvival && spawnedThisWave == 1)
-                {
-                    survivalSpawnTime = Time.time + currentWave.pauseAfterWave;
-                }
 
                 waitOneFrame = false;
             }
@@ -163,15 +169,6 @@ public class SpawnPoint : MapObject
         else
         {
             waitOneFrame = false;
-        }
-        if (isSurvival)
-        {
-            // Survival times the next wave from the first spawn of this wave, not from the last;
-            // until one has spawned (or in a wave without creeps), from now.
-            if (spawnedThisWave == 0)
-            {
-                survivalSpawnTime = Time.time + currentWave.pauseAfterWave;
-            }
         }
         if (spawnedThisWave >= currentWave.numberOfCreeps)
         {
