@@ -177,14 +177,14 @@ public class Actor : ArmedSprite {
 	//====================================================================//
 
 	public static int RealMarineCount() {
-		int num = 0;
+		int count = 0;
 		for(int i = 0; i < marines.Count; i++) {
 			if( marines[i] is StaticMarine) {
 				continue;
 			}
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	public static List<Marine> GetMarines() {
@@ -199,13 +199,13 @@ public class Actor : ArmedSprite {
 		if(unMovingAnimator) {
 			return true;
 		}
-		bool val = stunnedUntil > Time.time;
+		bool stunned = stunnedUntil > Time.time;
 		// The stun effect is removed when a check finds the stun has ended.
-		if(!val && stunObject != null) {
+		if(!stunned && stunObject != null) {
 			Destroy(stunObject);
 			stunObject = null;
 		}
-		return val;
+		return stunned;
 	}
 
 	public Vector3 GetVisualPosition() {

@@ -62,23 +62,23 @@ public class AnimSetup
 		
 		Vector3 frameSize = new Vector3(fullFrameW, 1, fullFrameH);
 		
-		var bright = new SpriteMesh("animSetup "+go.name);
+		var spriteMesh = new SpriteMesh("animSetup "+go.name);
 		// tightRect trims the quad to part of the frame, and its corners are used for both
 		// position and UV, so geometry and texture stay aligned.
-		var quad0 = bright.AddPoint(Vector3.Scale(new Vector3(-0.5f+tightRect.xMin,0,-0.5f+tightRect.yMin) - pivot, frameSize), new Vector2(tightRect.xMin, tightRect.yMin));
-		var quad1 = bright.AddPoint(Vector3.Scale(new Vector3(+tightRect.xMax-0.5f,0,-0.5f+tightRect.yMin) - pivot, frameSize), new Vector2(tightRect.xMax, tightRect.yMin));
-		var quad2 = bright.AddPoint(Vector3.Scale(new Vector3(+tightRect.xMax-0.5f,0,+tightRect.yMax-0.5f) - pivot, frameSize), new Vector2(tightRect.xMax, tightRect.yMax));
-		var quad3 = bright.AddPoint(Vector3.Scale(new Vector3(-0.5f+tightRect.xMin,0,+tightRect.yMax-0.5f) - pivot, frameSize), new Vector2(tightRect.xMin, tightRect.yMax));
+		var quad0 = spriteMesh.AddPoint(Vector3.Scale(new Vector3(-0.5f+tightRect.xMin,0,-0.5f+tightRect.yMin) - pivot, frameSize), new Vector2(tightRect.xMin, tightRect.yMin));
+		var quad1 = spriteMesh.AddPoint(Vector3.Scale(new Vector3(+tightRect.xMax-0.5f,0,-0.5f+tightRect.yMin) - pivot, frameSize), new Vector2(tightRect.xMax, tightRect.yMin));
+		var quad2 = spriteMesh.AddPoint(Vector3.Scale(new Vector3(+tightRect.xMax-0.5f,0,+tightRect.yMax-0.5f) - pivot, frameSize), new Vector2(tightRect.xMax, tightRect.yMax));
+		var quad3 = spriteMesh.AddPoint(Vector3.Scale(new Vector3(-0.5f+tightRect.xMin,0,+tightRect.yMax-0.5f) - pivot, frameSize), new Vector2(tightRect.xMin, tightRect.yMax));
 		
 		// The winding decides which side faces the camera, so swapping vertex order makes the quad
 		// invisible from above.
-		bright.AddTriangle(quad2, quad1, quad0);
-		bright.AddTriangle(quad3,  quad2, quad0);
+		spriteMesh.AddTriangle(quad2, quad1, quad0);
+		spriteMesh.AddTriangle(quad3,  quad2, quad0);
 		
 		mf = go.GetComponent<MeshFilter>();
 		if(mf == null)
 			mf = go.AddComponent<MeshFilter>();
-		var m = bright.UpdateMesh();
+		var m = spriteMesh.UpdateMesh();
 		m.hideFlags = HideFlags.HideAndDontSave; //Prevent automatic destruction of meshes on level unload
 		m.RecalculateNormals();
 		m.RecalculateBounds();

@@ -38,11 +38,11 @@ public class AutoLoader : MonoBehaviour {
 			Chapter selectedChapter = null;
 			Mission selectedMission = null;
 			foreach (Campaign c in LevelManager.Campaigns) {
-				foreach (Chapter x in c.chapters) {
-					foreach (Mission m in x.missions) {
+				foreach (Chapter chapter in c.chapters) {
+					foreach (Mission m in chapter.missions) {
 						if (m.sceneName == loadLevel) {
 							selectedCampaign = c;
-							selectedChapter = x;
+							selectedChapter = chapter;
 							selectedMission = m;
 							
 							// Only the innermost loop is left, so later matches in other chapters

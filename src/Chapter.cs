@@ -74,14 +74,14 @@ public class Chapter {
 		foreach (Mission mission in missions) {
 			if (mission.isLocked) {
 				// Check dependencies
-				bool isLocked = true;
+				bool dependenciesCompleted = true;
 				foreach (Mission dependentMission in mission.GetDependencies()){
 					if (!dependentMission.isCompleted) {
-						isLocked = false;
+						dependenciesCompleted = false;
 						break;
 					}
 				}
-				mission.isLocked = !isLocked;
+				mission.isLocked = !dependenciesCompleted;
 			}
 			
 			// The chapter is unlocked as soon as any of its missions is unlocked.

@@ -35,18 +35,18 @@ public class HealthBars : MonoBehaviour {
   }
 
   SpriteMesh MakeHealthMesh() {
-    SpriteMesh sl = new SpriteMesh("health");
-    sl.Clear();
+    SpriteMesh mesh = new SpriteMesh("health");
+    mesh.Clear();
     Rect texRect = healthSpriteRect;
     // Each corner maps the sprite sub-rect, shifted to centre on the origin, then scaled and
     // lifted one unit above the unit's position.
-    var ll = sl.AddPoint(new Vector3(texRect.xMin - 0.5f, 0f, texRect.yMin - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMin, texRect.yMin));
-    var lr = sl.AddPoint(new Vector3(texRect.xMax - 0.5f, 0f, texRect.yMin - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMax, texRect.yMin));
-    var ul = sl.AddPoint(new Vector3(texRect.xMin - 0.5f, 0f, texRect.yMax - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMin, texRect.yMax));
-    var ur = sl.AddPoint(new Vector3(texRect.xMax - 0.5f, 0f, texRect.yMax - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMax, texRect.yMax));
-    sl.AddTriangle(ll, ul, lr);
-    sl.AddTriangle(lr, ul, ur);
-    return sl;
+    var ll = mesh.AddPoint(new Vector3(texRect.xMin - 0.5f, 0f, texRect.yMin - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMin, texRect.yMin));
+    var lr = mesh.AddPoint(new Vector3(texRect.xMax - 0.5f, 0f, texRect.yMin - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMax, texRect.yMin));
+    var ul = mesh.AddPoint(new Vector3(texRect.xMin - 0.5f, 0f, texRect.yMax - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMin, texRect.yMax));
+    var ur = mesh.AddPoint(new Vector3(texRect.xMax - 0.5f, 0f, texRect.yMax - 0.5f) * scaleCurve + Vector3.up, new Vector2(texRect.xMax, texRect.yMax));
+    mesh.AddTriangle(ll, ul, lr);
+    mesh.AddTriangle(lr, ul, ur);
+    return mesh;
   }
 
   void OnDestroy() {

@@ -119,12 +119,12 @@ public class InGameState : MonoBehaviour
     private void CreateMarines()
     {
         Actor.SceneInit();
-        MarineStartPoint[] marineStartPoint = FindObjectsOfType(typeof(MarineStartPoint)) as MarineStartPoint[];
+        MarineStartPoint[] marineStartPoints = FindObjectsOfType(typeof(MarineStartPoint)) as MarineStartPoint[];
 
-        for (int i = 0; i < marineStartPoint.Length; i++)
+        for (int i = 0; i < marineStartPoints.Length; i++)
         {
 			// creates a character object, with an ID (which we aren't using yet)
-			CreateMarine(marineStartPoint[i], i); 
+			CreateMarine(marineStartPoints[i], i); 
         }
     }
 
@@ -133,8 +133,8 @@ public class InGameState : MonoBehaviour
         if (pStartPoint.customPrefab != null) {
             marineComponent = Instantiate(pStartPoint.customPrefab, pStartPoint.transform.position, pStartPoint.transform.rotation) as Marine;
         } else {
-            GameObject Marine = Instantiate(marinePrefab, pStartPoint.transform.position, pStartPoint.transform.rotation) as GameObject;
-            marineComponent = Marine.GetComponent<Marine>();
+            GameObject marineObject = Instantiate(marinePrefab, pStartPoint.transform.position, pStartPoint.transform.rotation) as GameObject;
+            marineComponent = marineObject.GetComponent<Marine>();
         }
         
         // initialHealth acts as a fraction of full health, e.g. health 100 and initialHealth 0.5

@@ -1039,25 +1039,25 @@ public class InGameGUI : MonoBehaviour
 		survivalPopupTimerRect.x = desiredSize.x + survivalPopupTextRect.x;
 		GUI.DrawTexture(survivalPopupTimerRect, timerImage);
 		
-		float Ysize = 0f;
+		float ySoFar = 0f;
 		text = " to summon a new wave and";
 		Vector2 desiredSize2 = texturePopupCaption.CalcSize(new GUIContent(text));
 		GUI.Label(new Rect(survivalPopupTextRect.x+desiredSize.x+survivalPopupTimerRect.width, survivalPopupTextRect.y, desiredSize2.x, desiredSize2.y), text, texturePopupCaption);
 		
-		Ysize += survivalPopupTimerRect.y+survivalPopupTimerRect.height;
+		ySoFar += survivalPopupTimerRect.y+survivalPopupTimerRect.height;
 		text = "activate x2 score multiplier";
 		desiredSize = texturePopupCaption.CalcSize(new GUIContent(text));
-		GUI.Label(new Rect(survivalPopupTextGroupRect.width*0.5f-desiredSize.x*0.5f, Ysize, desiredSize.x, desiredSize.y), text, texturePopupCaption);
+		GUI.Label(new Rect(survivalPopupTextGroupRect.width*0.5f-desiredSize.x*0.5f, ySoFar, desiredSize.x, desiredSize.y), text, texturePopupCaption);
 		
-		Ysize += desiredSize.y +5;
+		ySoFar += desiredSize.y +5;
 		text = "(This despawns all powerups)";
 		desiredSize = texturePopupCaption.CalcSize(new GUIContent(text));
-		GUI.Label(new Rect(survivalPopupTextGroupRect.width*0.5f-desiredSize.x*0.5f, Ysize, desiredSize.x, desiredSize.y), text, texturePopupCaption);
-		Ysize += desiredSize.y;
+		GUI.Label(new Rect(survivalPopupTextGroupRect.width*0.5f-desiredSize.x*0.5f, ySoFar, desiredSize.x, desiredSize.y), text, texturePopupCaption);
+		ySoFar += desiredSize.y;
 		
 		// The text group is resized to its content, and the powerup group below is placed right
 		// after it.
-		survivalPopupTextGroupRect.height = Ysize;
+		survivalPopupTextGroupRect.height = ySoFar;
 		
 		GUI.EndGroup();
 		

@@ -85,11 +85,11 @@ public class Marine : Actor, HasDirectionalArrow {
 		}
 		team=1;
 		// Starts with inventorySize empty slots; Awake runs before Start's bonuses.
-		ConsumeableContainer[] testConsumeables=new ConsumeableContainer[Marine.inventorySize];
+		ConsumeableContainer[] emptyConsumeables=new ConsumeableContainer[Marine.inventorySize];
 		for(int i=0;i<Marine.inventorySize;i++) {
-			testConsumeables[i]=null;
+			emptyConsumeables[i]=null;
 		}
-		this.SetConsumeables(testConsumeables);
+		this.SetConsumeables(emptyConsumeables);
 	}
 	public void Start() {
 		ProgressManager.ApplyAllBonuses(this);

@@ -94,13 +94,13 @@ public class GrenadeBonus : ProgressBonus
 	
 	public override void ApplyToObject(MonoBehaviour mob)
 	{
-		DeployableGrenade marine = mob as DeployableGrenade;
-		if (marine == null)
+		DeployableGrenade deployable = mob as DeployableGrenade;
+		if (deployable == null)
 			return;
 		// Assumes the grenade object also carries a Grenade component.
-		Grenade weapon = marine.GetComponent<Grenade>();
+		Grenade grenade = deployable.GetComponent<Grenade>();
 		float multiplier = 1.0f + damageIncreasePercent * 0.01f;
-		weapon.damageAtCenter *= multiplier;
+		grenade.damageAtCenter *= multiplier;
 	}
 }
 
@@ -110,12 +110,12 @@ public class HealBonus : ProgressBonus
 	
 	public override void ApplyToObject(MonoBehaviour mob)
 	{
-		HealthPack marine = mob as HealthPack;
-		if (marine == null)
+		HealthPack healthPack = mob as HealthPack;
+		if (healthPack == null)
 			return;
 		
 		float multiplier = 1.0f + healIncreasePercent * 0.01f;
-		marine.healPoints *= multiplier;
+		healthPack.healPoints *= multiplier;
 	}
 }
 

@@ -76,22 +76,22 @@ public class ScreenSideMarker : MonoBehaviour
         Vector3 markerPos;
         float markerRot;
         // The alpha lives on the tracked object, so each object fades in or out on its own.
-        float aa = hasArrow.GetArrowAlpha();
+        float alpha = hasArrow.GetArrowAlpha();
         if (instance.GetMarkerPosition(objectPos, out markerPos, out markerRot))
         {
             // Fades in while off screen and fades out once visible, at arrowFadeSpeed per second,
             // clamped to 0-1.
-            aa += Time.deltaTime * arrowFadeSpeed;
-            aa = Mathf.Clamp01(aa);
-            col.a *= aa;
+            alpha += Time.deltaTime * arrowFadeSpeed;
+            alpha = Mathf.Clamp01(alpha);
+            col.a *= alpha;
             instance.DrawMarker(markerPos, markerRot, mat, col);
         }
         else
         {
-            aa -= Time.deltaTime * arrowFadeSpeed;
-            aa = Mathf.Clamp01(aa);
+            alpha -= Time.deltaTime * arrowFadeSpeed;
+            alpha = Mathf.Clamp01(alpha);
         }
-        hasArrow.SetArrowAlpha(aa);
+        hasArrow.SetArrowAlpha(alpha);
     }
 
     void DrawMarker(Vector3 markerPos, float rotationAngle, Material mat, Color col)

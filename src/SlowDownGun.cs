@@ -11,8 +11,8 @@ public class SlowDownGun : Weapon
 		Vector3 victimPosition = victim.GetVisualPosition(); 
 		
 		// The bullet itself applies the slow; the gun deals no direct damage.
-		SlowDownBullet shellCasing = Instantiate(bulletPrefab, myTransform.position, myTransform.rotation) as SlowDownBullet;
-		shellCasing.Launch(victimPosition); 
+		SlowDownBullet bullet = Instantiate(bulletPrefab, myTransform.position, myTransform.rotation) as SlowDownBullet;
+		bullet.Launch(victimPosition); 
 
 		aggressor.ammo--; 
 	}

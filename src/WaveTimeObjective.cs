@@ -146,8 +146,8 @@ public class WaveTimeObjective : MapObjective
         string res = minutes + ":" + string.Format("{0:00}", seconds);
         if (showHundreths)
         {
-            int unintTime = (int)((time - intTime) * 100);
-            res += ":" + string.Format("{0:00}", unintTime);
+            int hundreths = (int)((time - intTime) * 100);
+            res += ":" + string.Format("{0:00}", hundreths);
         }
         return res;
     }
