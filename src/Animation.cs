@@ -49,7 +49,7 @@ public class AnimSetup
 		float fullFrameH = scale;
 		// The longer side keeps the full scale. With scale=2, tilesX=4 and tilesY=2, aspect is
 		// 0.5, so the frame is 1 wide and 2 deep.
-		float aspect = (float)tilesY/(float)tilesX;
+		float aspect = (float)tilesY/tilesX;
 		
 		if (aspect < 1) {
 			fullFrameW *= aspect;

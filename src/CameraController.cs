@@ -121,7 +121,7 @@ public class CameraController : MonoBehaviour
 	{
 		// Pixels per world unit at the current zoom, since orthographicSize is half the visible
 		// height. Example: 768 pixels high at size 4 gives 96, and 96 / 40 = 2.4.
-		float scaleSize = ((float)Screen.height) / (2 * camera.orthographicSize);
+		float scaleSize = Screen.height / (2 * camera.orthographicSize);
 		return scaleSize / normalFieldSize;
 	}
 	
@@ -140,9 +140,9 @@ public class CameraController : MonoBehaviour
 
 		// Leaves out 39 pixels of screen width, so the fitted size is worked out from the width
 		// the map can use.
-		float pixelSize = (float)Screen.width - 39f;
-		float widthPerPixel = (float)tMap.width * ((float) Screen.height / pixelSize);
-		float height = (float) tMap.height;
+		float pixelSize = Screen.width - 39f;
+		float widthPerPixel = tMap.width * (Screen.height / pixelSize);
+		float height = tMap.height;
 		
 		// Half of the larger extent after scaling the map width to the screen aspect, so the whole
 		// map fits when zoomed out fully; maxCamSize then allows 20% beyond that.

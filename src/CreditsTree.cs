@@ -33,7 +33,7 @@ public class CreditsTree : NodeTree
         GUI.Label(titleRect, "CREDITS", GUI.skin.GetStyle("CreditsTitle"));
 
         Vector2 extraSpace = GUIUtil.GetExtraSpace();
-        Rect drawRect = new Rect(extraSpace.x * 0.5f, extraSpace.y * 0.5f, (float)Screen.width, (float)Screen.height);
+        Rect drawRect = new Rect(extraSpace.x * 0.5f, extraSpace.y * 0.5f, Screen.width, Screen.height);
 
         GUI.BeginGroup(drawRect);
 

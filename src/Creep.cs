@@ -31,7 +31,7 @@ public class StealthCreep : Critter {
 	protected override void StepThink() {
 		base.StepThink();
 		// Recloaks only in modes below Chase, one second after a spot or two after damage.
-		if((int)mode<(int)Mode.Chase && Time.time>nextStealthTime) {
+		if(mode<Mode.Chase && Time.time>nextStealthTime) {
 			Stealth();
 		}
 	}
@@ -308,7 +308,7 @@ public class Critter : Actor {
 				continue;
 			}
 			// Peers already at or above the shout's mode are left alone.
-			if((int)c.mode>=(int)shoutMode) {
+			if(c.mode>=shoutMode) {
 				continue; // c is already focused on a closer target
 			}
 			c.mode=shoutMode;

@@ -140,7 +140,7 @@ public class GUIUtil : MonoBehaviour
 			PTouch touch = new PTouch();
 			if (MultiPlatformInput.GetInput(out touch))
 			{
-				Vector2 p = (Vector2)touch.position;
+				Vector2 p = touch.position;
 				// Touch positions have y pointing up, while GUI coordinates have y pointing down.
 				p.y = Screen.realHeight - p.y;
 				p = GUIUtility.ScreenToGUIPoint(p);

@@ -495,7 +495,7 @@ public class InGameGUI : MonoBehaviour
 				// margin. It is activated before SpawnNextWave, which may change spawnTime.
 				float newWaveMultiplierTimer = (waveTimeObjective.referenceSpawnPoint.spawnTime - Time.time) + spawnWaveExtraTime;
 				Scoring.ActivateTimerMultipler(
-					(newWaveMultiplierTimer),
+					newWaveMultiplierTimer,
 					waveTimeObjective.referenceSpawnPoint.currentWave.pauseAfterWave + spawnWaveExtraTime);
 				waveTimeObjective.SpawnNextWave();
 				PowerUpMananger.ClearPowerUps();
@@ -1380,7 +1380,7 @@ public class InGameGUI : MonoBehaviour
 	{
 		// The longer screen side is used, so the result is the same in portrait and landscape.
 		// Only 2048 and 960 double the popup, and every other size keeps scale 1.
-		int screenWidth = UnityEngine.Mathf.RoundToInt(UnityEngine.Screen.width > UnityEngine.Screen.height ? UnityEngine.Screen.width : UnityEngine.Screen.height);
+		int screenWidth = UnityEngine.Screen.width > UnityEngine.Screen.height ? UnityEngine.Screen.width : UnityEngine.Screen.height;
 		float scale =1f;
 		switch(screenWidth)
         {

@@ -265,8 +265,8 @@ public class MapMeshGenerator {
 			{
 				for(int y2 = y - 1; y2 < y + 2; y2++)
 				{
-					int x3 = Mathf.RoundToInt(Mathf.Clamp(x2, 0, tmed.width-1));
-					int y3 = Mathf.RoundToInt(Mathf.Clamp(y2, 0, tmed.height-1));
+					int x3 = Mathf.Clamp(x2, 0, tmed.width-1);
+					int y3 = Mathf.Clamp(y2, 0, tmed.height-1);
 					int dx = x - x3;
 					int dy = y - y3;
 					float distance = tmed.tiles[y3*tmed.width + x3].floorDistance + Mathf.Sqrt(dx*dx + dy*dy);

@@ -13,8 +13,8 @@ public struct PTouch
 	public PTouch(Touch touch)
 	{
 		phase = touch.phase;
-		position = (Vector3)touch.position;
-		deltaPosition = (Vector3)touch.deltaPosition;
+		position = touch.position;
+		deltaPosition = touch.deltaPosition;
 		// mapPosition starts out equal to the screen position.
 		mapPosition = position;
 		

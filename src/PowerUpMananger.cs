@@ -59,11 +59,11 @@ public class PowerUpMananger : MonoBehaviour {
 					
 					// The integer Range overload excludes the upper bound, so the index is always
 					// valid.
-					int index = (int) UnityEngine.Random.Range(0, powerUpSpawnPoints.Length);
+					int index = UnityEngine.Random.Range(0, powerUpSpawnPoints.Length);
 					// Rerolls until a different point than the last spawn is chosen, waiting a
 					// frame between tries.
 					while(powerUpSpawnPoints[index] == currentSpawnPoint) {
-						index = (int) UnityEngine.Random.Range(0, powerUpSpawnPoints.Length);
+						index = UnityEngine.Random.Range(0, powerUpSpawnPoints.Length);
 						yield return null;
 					}
 				

@@ -259,6 +259,6 @@ public class ProgressManager : MonoBehaviour {
         // Snapshot before recounting so rating only queues bonuses that the recount newly unlocks.
         int oldStars = LevelManager.totalStars;
         LevelManager.UpdateTotalStars();
-        UpdateListOfNewBonuses((oldStars), LevelManager.totalStars);
+        UpdateListOfNewBonuses(oldStars, LevelManager.totalStars);
     }
 }

@@ -78,7 +78,7 @@ public static class Screen
 	/// </summary>
 	public static float GetNeededScale(bool menuMode)
 	{
-		int h = Mathf.RoundToInt(UnityEngine.Screen.width > UnityEngine.Screen.height ? UnityEngine.Screen.width : UnityEngine.Screen.height);
+		int h = UnityEngine.Screen.width > UnityEngine.Screen.height ? UnityEngine.Screen.width : UnityEngine.Screen.height;
 		// Sets isIPad as a side effect on every call.
 		isIPad = h == 1024 || h == 2048; 
 

@@ -259,7 +259,7 @@ public class TileMap : MonoBehaviour
 
 
         // Number of tile steps equals the x span plus the y span in whole tiles.
-        int distInFullTiles = Mathf.FloorToInt(Mathf.Abs(Mathf.FloorToInt(x1) - x) + Mathf.Abs(Mathf.FloorToInt(y1) - Mathf.FloorToInt(y0)));
+        int distInFullTiles = Mathf.Abs(Mathf.FloorToInt(x1) - x) + Mathf.Abs(Mathf.FloorToInt(y1) - Mathf.FloorToInt(y0));
 
         if (!IsClear(x, y))
         {
@@ -623,7 +623,7 @@ public class TileMap : MonoBehaviour
 
         double d = total.TotalMilliseconds;
         // Average milliseconds per path step over 10000 random paths.
-        float f = (float)d / (float)steps;
+        float f = (float)d / steps;
         Debug.Log("Frame " + Time.frameCount + " Total " + d + " per length " + f);
     }
     CompactTile GetRandomNonWallTile()

@@ -64,7 +64,7 @@ public class TileMapEditorData : MonoBehaviour {
 	public EditorTile FindNearestVacantField (Vector3 basePos) {
 		// Search radius is capped at the larger map side; fields beyond it, or off the map, are
 		// never returned.
-		int maxDist = Mathf.FloorToInt(Mathf.Max(width, height));
+		int maxDist = Mathf.Max(width, height);
 		// Each ring re-scans the whole square up to dist, so inner fields are checked again; the
 		// first vacant field found wins, not the strictly nearest.
 		for (int dist = 0; dist<maxDist; dist++) {

@@ -61,7 +61,7 @@ public class ZoomNode
 		Vector2 size = buttonStyle.CalcSize(new GUIContent(label));
 		buttonPos.width = size.x;
 		buttonPos.height = size.y;
-		buttonPos = DrawZoomButton(buttonPos, buttonStyle, allowInput, (allowEdit ? (Object)container : null));
+		buttonPos = DrawZoomButton(buttonPos, buttonStyle, allowInput, (allowEdit ? container : null));
 		rect.x = buttonPos.x;
 		rect.y = buttonPos.y;
 		position.x = buttonPos.x + buttonPos.width * 0.5f;
