@@ -504,7 +504,6 @@ public class Actor : ArmedSprite {
 	}
 
 	private void UpdatePosition() {
-		float lPos = lerpPos;
 		//A swap with my pal is a special case
 		if(swapPartner != null) {
 			// Swapping partners bulge sideways, perpendicular to the step, so they pass beside
@@ -527,7 +526,7 @@ public class Actor : ArmedSprite {
 
 		myTransform.position = visualPosition = Vector3.Lerp(oldPosition, 
 															nextPosition, 
-															lPos) + midOffset; 
+															lerpPos) + midOffset; 
 		
 
 		Vector3 lastFacing = Vector3.Lerp(oldPosition, 

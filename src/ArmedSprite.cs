@@ -7,8 +7,6 @@ using UnityEngine;
 public class ArmedSprite : ObjectSprite {
 	public SpriteSetup spriteSetup=new SpriteSetup();
 
-	public ArmedSprite() {
-	}
 	protected override void Awake() {
 		base.Awake();
 		spriteSetup.BuildSprite(gameObject);
@@ -19,8 +17,7 @@ public class ArmedSprite : ObjectSprite {
 		float length=relDir.magnitude;
 		// Cosine from pivot offset over target distance; a target closer than the pivot offset
 		// makes it exceed 1 and the sine NaN.
-		float hyp=-spriteSetup.ScaledRelWeaponPivot().x/length;
-		float cosA=hyp;
+		float cosA=-spriteSetup.ScaledRelWeaponPivot().x/length;
 		float sinA=Mathf.Sqrt(1-cosA*cosA);
 		// Rotates the target direction so the offset weapon, not the body centre, points at the
 		// target.

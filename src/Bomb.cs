@@ -3,8 +3,6 @@ using UnityEngine;
 public class Bomb : DeployableObject {
 	public GameObject explosionPrefab;
 	
-	public Bomb() {
-	}
 	public override void Consume() {
 		// Copied first because each death removes the critter from the creep list being iterated.
 		Critter[] creeps=Actor.GetCreeps().ToArray(); // temp array b/c Death frees the pointer we're standing on

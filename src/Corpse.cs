@@ -10,8 +10,6 @@ public class Corpse : ArmedSprite {
 	public float fadeTime=3.0f;
 
 	private Color deathColor=Color.white;
-	public Corpse() {
-	}
 	public void Init(Actor original, DamageType damageType) {
 		fadeStart=Time.time;
 		if(original is Marine && !(original is StaticMarine)) {

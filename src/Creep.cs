@@ -2,19 +2,13 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public class ShooterCreep : Critter {
-	public ShooterCreep() {
-	}
 }
 public class SoldierCreep : Critter {
-	public SoldierCreep() {
-	}
 }
 public class StealthCreep : Critter {
 	private float nextStealthTime=0;
 	[HideInInspector] public float damageModifier=0;
 
-	public StealthCreep() {
-	}
 	/// <summary>
 	/// Starts cloaked as soon as it exists.
 	/// </summary>
@@ -83,8 +77,6 @@ public class Critter : Actor {
 
 	public int survivalScore=0;
 
-	public Critter() {
-	}
 	protected void Awake() {
 		base.Awake();
 		team=2;

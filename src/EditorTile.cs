@@ -13,10 +13,6 @@ public class EditorTile
 	public float floorDistance;
 	
 
-	public EditorTile()
-	{
-	}
-	
 	public void ClearObjects()
 	{
 		if(mapObject != null)

@@ -108,8 +108,7 @@ public class GUIBlocker
     /// </summary>
     public static void AddIndexedArea(Rect r, int index)
     {
-        Rect often = GUIToScreenRect(r);
-        areaRects[often] = index;
+        areaRects[GUIToScreenRect(r)] = index;
     }
 
     /// <summary>

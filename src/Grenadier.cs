@@ -3,8 +3,6 @@ using UnityEngine;
 public class Grenadier : Marine {
 	public ConsumeableContainer ammoBox;
 
-	public Grenadier() {
-	}
 	protected void Awake() {
 		base.Awake();
 		// Fills the first free inventory slot with the ammo box.

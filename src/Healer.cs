@@ -4,6 +4,4 @@ using UnityEngine;
 /// Reuses all Grenadier behaviour as is.
 /// </summary>
 public class Healer : Grenadier {
-	public Healer() {
-	}
 }

@@ -859,8 +859,7 @@ public class InGameGUI : MonoBehaviour
 	
 	private Vector2 MarineGUIPosition(Marine m)
 	{
-		Vector3 currPos = Screen.MapToGUI(m.GetVisualPosition());
-		return currPos;
+		return Screen.MapToGUI(m.GetVisualPosition());
 	}
 	
 	private void Update() {
@@ -1193,8 +1192,7 @@ public class InGameGUI : MonoBehaviour
 	bool showPause = false;
 	
 	private Vector3 MapToScreen(Vector3 mapPos) {
-		Vector3 res = camera.WorldToScreenPoint(mapPos);
-		return res;
+		return camera.WorldToScreenPoint(mapPos);
 	}
 	
 	private void PopupGUI()

@@ -67,8 +67,6 @@ public class Marine : Actor, HasDirectionalArrow {
 
 	public ConsumeableContainer[] availableContainers;
 
-	public Marine() {
-	}
 	protected override void InitOnPosition() {
 		base.InitOnPosition();
 		if(!succesfullyPlaced) {

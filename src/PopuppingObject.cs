@@ -41,8 +41,7 @@ public class PopuppingObject : MapObject {
 	protected bool IsHeld()
 	{
 		Actor a = GetTile().occupiesMe;
-		bool isMarine = a != null && a is Marine;
-		return isMarine;
+		return a != null && a is Marine;
 	}
 	
 	private IEnumerator ShowPopup()

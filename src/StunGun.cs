@@ -26,11 +26,6 @@ public class StunGun : Weapon
 	
 	bool glowWarmUp; 
 	
-	public StunGun()
-	{
-		
-	}
-
 	/// <summary>
 	/// Shared by all stun guns; created from the first gun's material, so later guns reuse its
 	/// properties.

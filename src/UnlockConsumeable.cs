@@ -23,9 +23,7 @@ public class UnlockConsumeable : MapObject
     protected bool IsHeld()
     {
         Actor actor = GetTile().occupiesMe;
-        bool result = actor != null && actor is Marine;
-
-        return result;
+        return actor != null && actor is Marine;
     }
 
     void Update()

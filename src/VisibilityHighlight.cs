@@ -235,10 +235,6 @@ public class VisibilityHighlight : MonoBehaviour
 		                           new Vector3(bigScale, smallScale, 1));
 		Shader.SetGlobalMatrix("_VisibilityMaskMat", mat4);
 			
-		Vector3 pos = myTransform.position;
-		
-		pos.y = 2;
-		
 		// The 1-unit and 4-unit grids cross-fade by gridSmallBigLerp, and their weights always add
 		// up to 1.
 		GridZoomer.Draw(1, mainCam.transform.position, 1 - CameraController.gridSmallBigLerp, Vector3.zero);
