@@ -109,7 +109,7 @@ public class CameraController : MonoBehaviour
 		}
 		else
 		{
-			baseCamSize = 4.0f;
+			baseCamSize = normalCamSize;
 		}
 		camera.orthographicSize = baseCamSize;
 		
@@ -575,10 +575,10 @@ public class CameraController : MonoBehaviour
 	private bool GetTouchButtons(PTouch touch)
 	{
 		Vector2 touchPos = new Vector2(touch.position.x, touch.position.y);
-		// 1000 means the touch hit an area that does nothing; -1 means no button was hit.
+		// The special popup's area does nothing here; -1 means no button was hit.
 		consumeableIndex = GUIBlocker.GetIndexArea(touchPos);
 		
-		if (consumeableIndex == 1000)
+		if (consumeableIndex == (int)GUIKey.SpecialPopup)
 		{
 		}
 		else if (consumeableIndex > -1)

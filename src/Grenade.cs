@@ -23,7 +23,7 @@ public class Grenade : Projectile
 		Vector3 flyDir = targetPosition - startPosition;
 		flyDir.y = 0;
 		flyDir.Normalize();
-		angle = -Mathf.Atan2(flyDir.z, flyDir.x) * 57.29578f + 45; //180/pi => 57.29578f
+		angle = -Mathf.Atan2(flyDir.z, flyDir.x) * Mathf.Rad2Deg + 45;
 		myParticleEmitter.Emit(Vector3.zero, Vector3.zero, myParticleEmitter.minSize, Mathf.Infinity, Color.white, angle, 0.0f);
 	}
 	

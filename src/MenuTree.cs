@@ -19,7 +19,7 @@ public class MenuTree : NodeTree
         // A larger loading image is used on screens at least 2048 real pixels wide, falling back
         // to the menu's own.
         if(Screen.realWidth >= 2048)
-            loadTex = FlavorManager.GetImage("Flavor_Main_0_Loading_Extended_Double");
+            loadTex = FlavorManager.GetImage(FlavorManager.mainMenuHires);
 
         if(loadTex == null)
             loadTex = menu.loadScreen;

@@ -174,7 +174,7 @@ public class ScreenSideMarker : MonoBehaviour
             Vector3 dif = markerPos - camPos;
             // Converts radians to degrees; the -90 turns the sprite so it points along the
             // centre-to-marker direction.
-            rotationAngle = 360.0f / (2.0f * Mathf.PI) * Mathf.Atan2(dif.z, -dif.x) - 90;
+            rotationAngle = Mathf.Rad2Deg * Mathf.Atan2(dif.z, -dif.x) - 90;
             return true;
         }
         return false;
