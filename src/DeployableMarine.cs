@@ -26,7 +26,7 @@ public class DeployableMarine : DeployableObject
 	
 	public override float GetMaxDeployRange()
 	{
-		return 1.0f * 1.5f;
+		return TileMap.tileWidth * 1.5f;
 	}
 	
 	/// <summary>

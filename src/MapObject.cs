@@ -29,7 +29,7 @@ public class MapObject : ObjectSprite {
 		y_pos = y;
 		transform.rotation = map.transform.rotation;
 		// Centres the object in tile (x, y) in the map's local axes.
-		transform.position = map.transform.position + (((x + 0.5f) * map.transform.right + (y + 0.5f) * map.transform.forward) * 1f);
+		transform.position = map.transform.position + (((x + 0.5f) * map.transform.right + (y + 0.5f) * map.transform.forward) * TileMap.tileWidth);
 		transform.parent = map.transform;
 	}
 	

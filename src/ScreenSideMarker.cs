@@ -129,8 +129,8 @@ public class ScreenSideMarker : MonoBehaviour
 
         Vector3 vpPos = Camera.main.WorldToViewportPoint(objectPos);
 
-        // The left test carries an extra 0.1 margin, matching the wider left inset of the frame.
-        if (vpPos.x - 0.1f + distance < 0f
+        // The left test carries the extra left border, matching the wider left inset of the frame.
+        if (vpPos.x - Screen.leftBorder + distance < 0f
             || vpPos.x - distance > 1f
             || vpPos.y + distance < 0f
             || vpPos.y - distance > 1f)

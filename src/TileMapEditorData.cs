@@ -222,11 +222,11 @@ public class TileMapEditorData : MonoBehaviour {
 		for (int y=0; y<height; y++) {
 			for (int x=0; x<width; x++) {
 				// Set vertices
-				Vector3 basePos = 1f*(Vector3.right*x+Vector3.forward*y);
+				Vector3 basePos = TileMap.tileWidth*(Vector3.right*x+Vector3.forward*y);
 				vertices[i] = basePos;
-				vertices[i+1] = basePos+Vector3.right*1f;
-				vertices[i+2] = basePos+Vector3.forward*1f;
-				vertices[i+3] = vertices[i+1]+Vector3.forward*1f;
+				vertices[i+1] = basePos+Vector3.right*TileMap.tileWidth;
+				vertices[i+2] = basePos+Vector3.forward*TileMap.tileWidth;
+				vertices[i+3] = vertices[i+1]+Vector3.forward*TileMap.tileWidth;
 				
 				// Set default uv
 				uv[i] = uv[i+1] =
