@@ -22,8 +22,9 @@ public class ChapterNode : ZoomNode
 	public override void Draw(bool allowInput)
 	{
 		//draw node
-		string buttonStyle = (LevelManager.LevelLocking() && chapter.isLocked ? "ChapterButtonInactive" : "ChapterButton");
 		// Locked chapters are not pressable while level locking is on, yet editor dragging is still allowed.
-		DrawMovableButton(chapter.container.label, buttonStyle, allowInput && !(LevelManager.LevelLocking() && chapter.isLocked), allowInput, chapter.container);
+		bool locked = LevelManager.LevelLocking() && chapter.isLocked;
+		string buttonStyle = (locked ? "ChapterButtonInactive" : "ChapterButton");
+		DrawMovableButton(chapter.container.label, buttonStyle, allowInput && !locked, allowInput, chapter.container);
 	}
 }
